@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LogQueueLib.Models;
+
+
+namespace LogQueueLib
+{
+    /// <summary>
+    /// Durable queue of records stored as segment files named by their starting byte offset; the
+    /// reader position is persisted as ConsumedValue records in the same stream.
+    /// </summary>
+    public class LogQueue : IDisposable
+    {
+        static readonly ILogger Logger = LogFacade.GetLogger("LogQueue");
+        //Public
+        public string BaseDir { get; private set; }
+        public ulong Consumed { get; private set; }
+        public ulong Writen { get; private set; }
+        public int MaxSegments { get; private set; }
+        public long MaxSegmentSize { get; private set; }
+
+        private readonly object _dataWaitObject = new object();
+        private readonly object _writeWaitObject = new object();
+
+
+        private LinkedList<Segment> _segments;
+        private Segment _currentWriteSegment;
+        private Segment _currentReadSegment;
+
+
+        public enum RecordTypes : ushort
+        {
+            /// <summary>
+            /// Records of this type hold the 8-byte consumed offset; they are counted alongside
+            /// user records.
+            /// </summary>
+            ConsumedValue = 0
+        }
+
+
+        public LogQueue(string baseDir, int maxSegments, long maxSegmentSize)
+        {
+            BaseDir = baseDir;
+            MaxSegments = maxSegments;
+            MaxSegmentSize = maxSegmentSize;
+
+            Consumed = 0;
+            Writen = 0;
+            
+            _segments = new LinkedList<Segment>();
+
+            Directory.CreateDirectory(baseDir);
+            var dir = new DirectoryInfo(baseDir);
+            // Only files with the segment extension are considered; names must parse as an offset,
+            // or the sort throws.
+            var segmentsToLoad = dir.GetFiles("*" + Segment.SegmentExt).ToList();
+            //When empty
+            if (segmentsToLoad.Count == 0) InitEmptyQueue();
+            else
+            {
+                //Sort by first offset in file
+                segmentsToLoad.Sort((a, b) => FileInfoToOffset(a).CompareTo(FileInfoToOffset(b)));
+
+                // Once a segment had to be trimmed, later segments would leave a gap in offsets,
+                // so they are deleted.
+                bool shuldBreak = false;
+                foreach (var fileInfo in segmentsToLoad)
+                {
+                    if (!shuldBreak)
+                    {
+                        var s = new Segment(fileInfo.FullName, r =>
+                        {
+                            if (r.DataType == (ushort)RecordTypes.ConsumedValue)
+                            {
+                                var nc = BitConverter.ToUInt64(r.Data, 0);
+                                // The largest consumed value seen across all segments wins,
+                                // regardless of record order.
+                                Consumed = nc > Consumed ? nc : Consumed;
+                            }
+                        });
+                        shuldBreak = s.Shrinked;
+                        _segments.AddLast(s);
+                    }
+                    else
+                    {
+                        Logger.Error("Deleting currupted segment: " + fileInfo.Name);
+                        fileInfo.Delete();
+                    }
+                }
+            }
+            _currentWriteSegment = _segments.Last();
+            // Consumed is a global byte offset; at or before the first segment, reading starts
+            // from its beginning.
+            if (Consumed <= _segments.First().BaseOffest)
+            {
+                _currentReadSegment = _segments.First();
+                _currentReadSegment.Seek(0);
+            }
+            else
+            {
+                foreach (var segment in _segments)
+                {
+                    // The offset lies inside this segment, or exactly at its end.
+                    if (Consumed > segment.BaseOffest && Consumed - segment.BaseOffest <= (ulong)segment.Size)
+                    {
+                        _currentReadSegment = segment;
+                        segment.Seek((long)(Consumed - segment.BaseOffest));
+                        break;
+                    }
+                    // Earlier segments were removed, so reading resumes at the first later one.
+                    if (Consumed < segment.BaseOffest)
+                    {
+                        Logger.Error("Segment for the Consumed value " + Consumed + " is not available, starting from next");
+                        _currentReadSegment = segment;
+                        break;
+                    }
+                }
+            }
+            Logger.Info("Readed " + _segments.Count + " segments");
+            Logger.Info("WriteSegment is " + _currentWriteSegment.BaseOffest);
+            Logger.Info("ReadSegment is " + _currentReadSegment.BaseOffest);
+        }
+
+        public void Write(Record record)
+        {
+            lock (_writeWaitObject)
+            {
+                // A record must fit in one empty segment, or no segment could ever hold it.
+                if (record.FullSize > MaxSegmentSize) throw new ArgumentException("Record is bigger than MaxSegmentSize");
+
+                // Rolling over: the new segment's name continues the offset sequence, e.g. base 0
+                // with size 1000 gives 1000.seg.
+                if (_currentWriteSegment.Size + record.FullSize > MaxSegmentSize)
+                {
+                    _currentWriteSegment = new Segment(BaseDir, _currentWriteSegment.BaseOffest + (ulong)_currentWriteSegment.Size);
+                    _segments.AddLast(_currentWriteSegment);
+                }
+                _currentWriteSegment.Write(record);
+
+                // Wakes every thread blocked in WaitForData after each write.
+                lock (_dataWaitObject)
+                {
+                    Monitor.PulseAll(_dataWaitObject);
+                }
+            }
+        }
+
+
+        public List<Record> ReadAtMostN(int n)
+        {
+            // Null, not an empty list, signals that nothing is available.
+            if (_currentReadSegment == _currentWriteSegment && _currentReadSegment.Readed == _currentReadSegment.Writen) return null;
+            var readed = new List<Record>();
+            while (readed.Count < n && (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Writen))
+            {
+                var r = _currentReadSegment.ReadAtMostN(n - readed.Count);
+                if (r != null) readed.AddRange(r);
+
+                // An exhausted non-last segment advances the reader to the next segment in the
+                // list.
+                if ((r == null || r.Count == 0) && _currentReadSegment != _segments.Last())
+                {
+                    _currentReadSegment = _segments.Find(_currentReadSegment).Next.Value;
+                }
+            }
+            return readed;
+        }
+
+        /// <summary>
+        /// Also appends a ConsumedValue record, so a reader sees its own commits as data.
+        /// </summary>
+        public void CommitConsumed()
+        {   
+            // Global offset = segment base + local read position, e.g. 4096 + 120 = 4216.
+            var val = _currentReadSegment.BaseOffest + (ulong)_currentReadSegment.Readed;
+            Write(new Record((ushort)RecordTypes.ConsumedValue, BitConverter.GetBytes(val)));
+            Consumed = val;
+            Compact();
+        }
+
+        public void WaitForData(int timeout = 0)
+        {
+            // Returns at once when unread data exists; a write between this check and the wait may
+            // go unnoticed until the next pulse.
+            if (_currentReadSegment != _segments.Last() || _currentReadSegment.Readed < _currentReadSegment.Writen) return;
+            lock (_dataWaitObject)
+            {
+                // A timeout of zero waits with no limit rather than returning immediately.
+                if (timeout != 0) Monitor.Wait(_dataWaitObject, timeout);
+                else Monitor.Wait(_dataWaitObject);
+            }
+        }
+
+
+
+        private void InitEmptyQueue()
+        {
+            _segments = new LinkedList<Segment>();
+            _segments.AddLast(new Segment(BaseDir, 0));
+            _currentWriteSegment = _segments.First();
+            _currentReadSegment = _segments.First();
+            Consumed = 0;
+            Writen = 0;
+        }
+        private void Compact()
+        {
+            int before = _segments.Count;
+            // Keeps at least MaxSegments files and only deletes segments ending strictly before
+            // the consumed offset.
+            while (_segments.Count > MaxSegments &&
+                (ulong)((long)_segments.First().BaseOffest + _segments.First().Size) < Consumed)
+            {
+                _segments.First().Delete();
+                _segments.RemoveFirst();
+            }
+            Logger.Info("Removed " + (before - _segments.Count) + " segments after the compaction");
+        }
+
+        private ulong FileInfoToOffset(FileInfo info)
+        {
+            // File name without extension is the segment's base offset.
+            return ulong.Parse(info.Name.Substring(0, info.Name.Length - Segment.SegmentExt.Length));
+        }
+
+        public void Dispose()
+        {
+            foreach (var segment in _segments)
+            {
+                segment.Dispose();
+            }
+        }
+
+        public void Delete()
+        {
+            foreach (var segment in _segments)
+            {
+                segment.Delete();
+            }
+        }
+    }
+}

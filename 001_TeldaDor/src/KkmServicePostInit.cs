@@ -19,12 +19,10 @@ using TeldaDor.ServicePart.Price;
 using TeldaDor.ServicePart.Interactions.KKM;
 using TeldaDor.ServicePart.Utils;
 using TeldaDor.ServicePart.Interactions.WWW;
-using TeldaDor.ServicePart.InterfaceManager;
 using TeldaDor.ServicePart.Models.Cheque;
 using TeldaDor.ServicePart.Models.Server;
 using TeldaDor.SdkManager;
 using TeldaDor.SdkManager.Mi;
-using EventLog = TeldaDor.ServicePart.Event.EventLog;
 
 namespace TeldaDor
 {
@@ -123,7 +121,7 @@ namespace TeldaDor
 
             // Workers are not started here; they start only after a POS profile is obtained,
             // because the pre-send action reads OtherDataModel.Instance.PosProfile.
-            ChunkedChequeSenderThread.Inint(Path.Combine(AppPaths.DataDirectory, "chuncked_queue"),  chunkSize: 100,  waitMsecs: 500, workers: 4);
+            ChunkedChequeSenderThread.Inint(Path.Combine(AppPaths.DataDirectory, "chuncked_queue"),  maxChequesPerCunk: 100, chequeDelayThreshold: 500, sendWorkersNo: 4, sendAfterFailDealy: 5000);
             ChunkedChequeSenderThread.Instance.Start(true);
             // When the POS external id maps to a known POS id, the cheque number is regenerated
             // from the original timestamp (or the timestamp when OrigTimestamp is 0), the amount
@@ -268,10 +266,10 @@ namespace TeldaDor
             {
                 // The descriptor database is disposed once the plugin manager is initialised;
                 // Start runs after it is closed.
-                PluginManager.Instance.Init(new DescriptorDao(dbInstanceManager.Db));
+                SdkManager.Mi.PluginManager.Instance.Init(new DescriptorDao(dbInstanceManager.Db));
             }
             
-            PluginManager.Instance.Start();
+            SdkManager.Mi.PluginManager.Instance.Start();
 
             OtherDataModel.Instance.StartTimeChecker();
 

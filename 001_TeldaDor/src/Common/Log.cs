@@ -5,7 +5,6 @@ using System.Timers;
 using System.Collections.Generic;
 using System.Linq;
 using TeldaDor.Common.Configuration;
-using TeldaDor.Common.Configuration.LogsDataModel;
 
 using TeldaDor.ServicePart.Utils;
 

@@ -160,7 +160,7 @@ namespace TeldaDor.SdkManager
 
         private static void domain_FirstChanceException(object sender, System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs e)
         {
-            Core.Common.Log.Fatal(nameof(PluginLoader), "First change exception: " + sender);
+            Common.Log.Fatal(nameof(PluginLoader), "First change exception: " + sender);
         }
 
         private static void domain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

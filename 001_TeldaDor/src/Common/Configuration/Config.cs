@@ -69,7 +69,16 @@ namespace TeldaDor.Common.Configuration
         {
             var writeAllow = false;
             var writeDeny = false;
-            var accessControlList = Directory.GetAccessControl(path);
+            DirectorySecurity accessControlList;
+            try
+            {
+                accessControlList = Directory.GetAccessControl(path);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No ACLs here (Mono): the file only has to be writable.
+                return !new FileInfo(path).IsReadOnly;
+            }
             if (accessControlList == null)
                 return false;
             var accessRules = accessControlList.GetAccessRules(true, true,

@@ -14,8 +14,8 @@ namespace TeldaDor.SdkManager.Mi
     {
         private const string DescriptorCollectionName = "descriptors";
         private readonly LiteDatabase _db;
-        private readonly LiteCollection<BaseDescriptor> _collection;
-        private readonly LiteCollection<BsonDocument> _rawCollection;
+        private readonly ILiteCollection<BaseDescriptor> _collection;
+        private readonly ILiteCollection<BsonDocument> _rawCollection;
 
         public DescriptorDao(LiteDatabase db)
         {

@@ -5,7 +5,6 @@ using System.IO;
 using TeldaDor.SdkManager.Mi.Context;
 using TeldaDor.SdkManager.Mi.Migrations;
 using TeldaDor.SdkManager.Mi.Models;
-using TeldaDor.SdkManager.Mi.Worker;
 using VelsaRo.SDK.Mi.Descriptor;
 using VelsaRo.SDK.Mi.PluginInterfaces;
 
@@ -95,7 +94,7 @@ namespace TeldaDor.SdkManager.Mi
                         if (migratedJson != null)
                         {
                             string json  = migratedJson;
-                            var doc      = BsonMapper.Global.ToObject(descriptor.GetType(), new BsonDocument(JsonSerializer.Deserialize(json)));
+                            var doc      = BsonMapper.Global.ToObject(descriptor.GetType(), JsonSerializer.Deserialize(json).AsDocument);
                             migratedDescriptor = (BaseDescriptor)doc;
                             ddao.Update(migratedDescriptor);
                             

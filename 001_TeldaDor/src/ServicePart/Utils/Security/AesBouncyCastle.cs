@@ -1,4 +1,6 @@
-using TeldaDor.ServicePart.Utils.Security.AesBouncyCastleStrip;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Paddings;
+using Org.BouncyCastle.Crypto.Parameters;
 
 namespace TeldaDor.ServicePart.Utils.Security
 {

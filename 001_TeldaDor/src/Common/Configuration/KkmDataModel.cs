@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using IniParser;
 using IniParser.Model;
-using TeldaDor.Drivers.Logic.Loader;
 using TeldaDor.ServicePart;
 
 namespace TeldaDor.Common.Configuration
@@ -99,7 +98,7 @@ namespace TeldaDor.Common.Configuration
 		public static readonly int TypeComPortMon = 5;
 
 		/// <summary>
-		/// Returns an empty string when the port for the active scheme is the default (80 for HTTP,
+		/// Returns ":port", or an empty string when the port for the active scheme is the default (80 for HTTP,
 		/// 443 for HTTPS), so callers can omit it. Reads the static Config.KkmData rather than this
 		/// instance.
 		/// </summary>
@@ -111,14 +110,14 @@ namespace TeldaDor.Common.Configuration
 				{
 					if (Config.KkmData.Port443 != DefaultHttpsPort)
 					{
-						return Convert.ToString(Config.KkmData.Port443);
+						return ":" + Convert.ToString(Config.KkmData.Port443);
 					}
 				}
 				else
 				{
 					if (Config.KkmData.Port80 != DefaultHttpPort)
 					{
-						return Convert.ToString(Config.KkmData.Port80);
+						return ":" + Convert.ToString(Config.KkmData.Port80);
 					}
 				}
 

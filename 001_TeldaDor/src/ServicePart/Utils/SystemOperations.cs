@@ -277,8 +277,8 @@ namespace TeldaDor.ServicePart.Utils
             UInt32 TOKEN_QUERY = 0x0008;
             // The combined access mask is 0x20008.
             UInt32 TOKEN_READ = 0x00020000 | TOKEN_QUERY;
-            // With UAC on, the token's elevation type decides the result. Only Full is ADMIN, and
-            // Default or Limited are NO.
+            // With UAC on, the token's elevation type decides the result. Only Full is Elevated, and
+            // Default or Limited are NotElevated.
             if (IsUacEnabled())
             {
                 IntPtr tokenHandle;
@@ -304,7 +304,7 @@ namespace TeldaDor.ServicePart.Utils
                 if (success)
                 {
                     elevationResult = (Common.Unmanaged.TOKEN_ELEVATION_TYPE)Marshal.ReadInt32(elevationTypePtr);
-                    return elevationResult == Common.Unmanaged.TOKEN_ELEVATION_TYPE.TokenElevationTypeFull ? ElevationStatus.ADMIN : ElevationStatus.NO;
+                    return elevationResult == Common.Unmanaged.TOKEN_ELEVATION_TYPE.TokenElevationTypeFull ? ElevationStatus.Elevated : ElevationStatus.NotElevated;
                 }
                 else
                 {
@@ -318,7 +318,7 @@ namespace TeldaDor.ServicePart.Utils
                     return ElevationStatus.Error;
 
                 WindowsPrincipal principal = new WindowsPrincipal(identity);
-                return principal.IsInRole(WindowsBuiltInRole.Administrator) ? ElevationStatus.ADMIN : ElevationStatus.NO;
+                return principal.IsInRole(WindowsBuiltInRole.Administrator) ? ElevationStatus.Elevated : ElevationStatus.NotElevated;
             }
         }
 

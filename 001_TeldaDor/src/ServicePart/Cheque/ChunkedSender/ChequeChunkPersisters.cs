@@ -7,7 +7,6 @@ using System.Threading;
 using TeldaDor.Common;
 using TeldaDor.Common.Configuration;
 using TeldaDor.Common.ErrorReporter.Exceptions;
-using TeldaDor.ServicePart.Cheque.Processors;
 using TeldaDor.ServicePart.Event;
 using TeldaDor.ServicePart.Interactions.WWW;
 using TeldaDor.ServicePart.Models;
@@ -385,9 +384,9 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         /// <returns>true if this is mirilor server error</returns>
         private static bool IsMirilorServerError(int code)
         {
-            // Server errors are codes at or below MirilorErrorOffset, except unknown terminal,
+            // Server errors are codes at or below GiftomanErrorOffset, except unknown terminal,
             // blocked terminal and invalid signature. Those are retried without a report.
-            return code <= BaseWwwRequest.MirilorErrorOffset
+            return code <= BaseWwwRequest.GiftomanErrorOffset
                    && code != BaseWwwRequest.ServerUnknownTerminal
                    && code != BaseWwwRequest.ServerBlockedTerminal
                    && code != BaseWwwRequest.ServerInvalidSignature;

@@ -240,16 +240,16 @@ namespace TeldaDor.ServicePart.Interactions.WWW
 
                 if ( code == ServerUnknownTerminal)
                     Config.ServiceCredentials.CredentialsStatus =
-                        Core.Common.Credentials.CredentialStatus.UnknownTerminal;
+                        Common.Credentials.CredentialStatus.UnknownTerminal;
                 else if (code== ServerBlockedTerminal)
                     Config.ServiceCredentials.CredentialsStatus =
-                        Core.Common.Credentials.CredentialStatus.BlockedTerminal;
+                        Common.Credentials.CredentialStatus.BlockedTerminal;
                 else if (code== ServerInvalidSignature)
                     Config.ServiceCredentials.CredentialsStatus =
-                        Core.Common.Credentials.CredentialStatus.InvalidSignature;
+                        Common.Credentials.CredentialStatus.InvalidSignature;
                 else
                     Config.ServiceCredentials.CredentialsStatus =
-                        Core.Common.Credentials.CredentialStatus.Valid;
+                        Common.Credentials.CredentialStatus.Valid;
 
                 if (oldStatus != Config.ServiceCredentials.CredentialsStatus)
                 {
@@ -263,7 +263,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                 return new SyncRequestResult(code, message, null);
             }
             // Any successful response marks credentials Valid, including one whose Result is null.
-            Config.ServiceCredentials.CredentialsStatus = Core.Common.Credentials.CredentialStatus.Valid;
+            Config.ServiceCredentials.CredentialsStatus = Common.Credentials.CredentialStatus.Valid;
             if (oldStatus != Config.ServiceCredentials.CredentialsStatus)
             {
                 Config.ServiceCredentials.Save();

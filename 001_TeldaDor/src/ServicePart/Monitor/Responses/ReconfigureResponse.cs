@@ -4,7 +4,6 @@ using TeldaDor.Common;
 using TeldaDor.Common.Configuration;
 using TeldaDor.Common.Credentials;
 using TeldaDor.ServicePart.Monitor.StackTracer;
-using TeldaDor.ServicePart.Monitor.Utils;
 using TeldaDor.ServicePart.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -101,6 +101,9 @@ namespace VelsaRoService
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] { new VelsaRoService() };
             ServiceBase.Run(ServicesToRun);
+            // Run returns once the service has stopped; threads that nothing stops (profile
+            // updater, cheque saver) must not keep the process alive.
+            Environment.Exit(0);
         }
     }
 

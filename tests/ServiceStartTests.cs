@@ -37,5 +37,15 @@ namespace Tests
 			Assert.Equal("0123456789abcdef0123", Config.DeviceGuid);
 			Assert.Contains("Invalid icon_position: nowhere", File.ReadAllText(Path.Combine(AppPaths.LogDirectory, Log.LOG_FILE_NAME_SERVICE)));
 		}
+	
+		[Fact]
+		public void PosProfileIsRequestedAndSavedAtStart()
+		{
+			TestEnv.StartServicePart();
+			var request = TestEnv.Api.Requests("POSProfile").First();
+			Assert.Equal("/device/KEY1001", (string) request["path"]);
+			Assert.Contains("[profile]", File.ReadAllText(AppPaths.OtherDataFile));
+			Assert.Equal(TeldaDor.ServicePart.Models.Server.PosProfileResponseModel.ProfileState.Loaded, OtherDataModel.Instance.PosProfile.State);
+		}
 	}
 }

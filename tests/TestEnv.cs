@@ -60,6 +60,23 @@ namespace Tests
 			Config.Init(AppPaths.ConfigFile);
 		}
 
+		static bool _serviceStarted;
+
+		/// <summary>
+		/// Runs the service's post-init once (senders, queues, plug-in host, POS profile from the
+		/// local API), as Service.Start does after the config checks.
+		/// </summary>
+		public static void StartServicePart()
+		{
+			Init();
+			lock (Sync)
+			{
+				if (_serviceStarted) return;
+				new KkmServicePostInit().Start(true);
+				_serviceStarted = true;
+			}
+		}
+
 		public static int FreePort()
 		{
 			var l = new TcpListener(IPAddress.Loopback, 0);

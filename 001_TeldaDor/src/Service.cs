@@ -134,9 +134,9 @@ namespace TeldaDor
         /// </summary>
         public static void StopQueues()
         {
-            // Only the cheque sender is checked for running first. Each stop call gets 60000 ms
-            // (one minute), and they run one after another.
-            if (ChunkedChequeSenderThread.Instance.IsRunning())
+            // The cheque and inventory senders exist only once credentials were set at start. Each
+            // stop call gets 60000 ms (one minute), and they run one after another.
+            if (ChunkedChequeSenderThread.Instance != null && ChunkedChequeSenderThread.Instance.IsRunning())
                 // Stop trhead
                 ChunkedChequeSenderThread.Instance.StopThread(true, 60000);
 
@@ -144,7 +144,8 @@ namespace TeldaDor
 
             PriceSenderThread.Stop(true, 60000);
             
-            InventoryItemsSender.Instance.Stop(60000);
+            if (InventoryItemsSender.Instance != null)
+                InventoryItemsSender.Instance.Stop(60000);
         }
 
         /// <summary>

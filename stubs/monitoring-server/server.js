@@ -4,12 +4,12 @@
 // ending in /mupload (multipart, field "binaryFile") into the uploads folder.
 // Certificate: sh make.sh (self-signed cert.pem/key.pem for localhost; Mono trusts it after `cert-sync --user cert.pem`).
 // Usage: node server.js [--port 8443] [--path /socket.io] [--uploads DIR] [--cert cert.pem] [--key key.pem]
-//                       [--send '<json>'] [--send-file FILE]
+//                       [--send '<json>'] [--send-file FILE] [--upload-status N (answer uploads with N, saving nothing)]
 //   --send/--send-file (repeatable) go once, to the first client that connects; each stdin line is sent to all
 //   connected clients (`tail -f cmds.txt | node server.js` feeds it from a file).
 const fs = require('fs'), path = require('path'), https = require('https'), readline = require('readline');
 
-const opt = { port: '8443', path: '/socket.io', uploads: 'uploads', cert: path.join(__dirname, 'cert.pem'), key: path.join(__dirname, 'key.pem') };
+const opt = { 'upload-status': '200', port: '8443', path: '/socket.io', uploads: 'uploads', cert: path.join(__dirname, 'cert.pem'), key: path.join(__dirname, 'key.pem') };
 const pending = [];
 const argv = process.argv.slice(2);
 for (let i = 0; i < argv.length; i += 2) {
@@ -51,6 +51,7 @@ function onRequest(req, res) {
 	if (req.method !== 'POST' || !/\/mupload$/.test(req.url.split('?')[0])) {
 		res.writeHead(404); res.end('not found'); return;
 	}
+	if (opt['upload-status'] !== '200') { log('upload refused', req.url, opt['upload-status']); res.writeHead(+opt['upload-status']); res.end('refused'); return; }
 	const chunks = [];
 	req.on('data', c => chunks.push(c));
 	req.on('end', () => {

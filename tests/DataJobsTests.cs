@@ -128,6 +128,7 @@ namespace Tests
 			finally
 			{
 				next.StopThread();
+				Directory.Delete(dir, true);
 				TestEnv.Api.Answer = LocalApi.Default;
 			}
 		}

@@ -30,14 +30,8 @@ namespace Tests
 			Port = TestEnv.FreePort();
 			_listener.Prefixes.Add("http://localhost:" + Port + "/");
 			_listener.Start();
-			Reset();
-			new Thread(Loop) { IsBackground = true }.Start();
-		}
-
-		public void Reset()
-		{
 			Answer = Default;
-			lock (_requests) _requests.Clear();
+			new Thread(Loop) { IsBackground = true }.Start();
 		}
 
 		public static JObject Result(JObject request, JToken result)

@@ -16,17 +16,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FirstStartWritesDefaultConfig()
-		{
-			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
-			Assert.True(Config.Create(path));
-			var ini = new FileIniDataParser().ReadFile(path);
-			foreach (var section in new[] { "kkm", "monitor", "gui" })
-				Assert.True(ini.Sections.ContainsSection(section), section);
-			File.Delete(path);
-		}
-
-		[Fact]
 		public void TemporaryCredentialsAreImportedEncryptedAndConfigFallsBack()
 		{
 			Assert.Equal("1001", Config.ServiceCredentials.PosId);

@@ -41,5 +41,37 @@ namespace Tests
 				Assert.Equal(new[] { "c" }, Texts(q.ReadAtMostN(10)));
 			}
 		}
+	
+		[Fact]
+		public void DamagedTailIsCutOffOnReopenAndWritingGoesOn()
+		{
+			using (var q = new LogQueue(_dir, 2, 4096))
+				foreach (var s in new[] { "a", "b" }) q.Write(Text(s));
+			File.AppendAllText(Path.Combine(_dir, "0.seg"), "broken");
+			using (var q = new LogQueue(_dir, 2, 4096))
+			{
+				q.Write(Text("c"));
+				Assert.Equal(new[] { "a", "b", "c" }, Texts(q.ReadAtMostN(10)));
+			}
+		}
+
+		[Fact]
+		public void CommitCompactsConsumedSegmentsAndWaitWakesOnWrite()
+		{
+			using (var q = new LogQueue(_dir, 2, 64))
+			{
+				for (int i = 0; i < 12; i++) q.Write(Text("record " + i));
+				Assert.Equal(12, Texts(q.ReadAtMostN(100)).Length);
+				q.CommitConsumed();
+				Assert.Equal(2, Directory.GetFiles(_dir, "*.seg").Length);
+				// The commit record itself comes back as data before the wait.
+				Assert.Empty(Texts(q.ReadAtMostN(10)));
+
+				var writer = new System.Threading.Thread(() => { System.Threading.Thread.Sleep(200); q.Write(Text("late")); });
+				writer.Start();
+				q.WaitForData(10000);
+				Assert.Equal(new[] { "late" }, Texts(q.ReadAtMostN(10)));
+			}
+		}
 	}
 }

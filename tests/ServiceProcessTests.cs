@@ -16,9 +16,10 @@ namespace Tests
 		public ServiceProcessTests()
 		{
 			Directory.CreateDirectory(Path.Combine(_dir, "data"));
+			Directory.CreateDirectory(Path.Combine(_dir, "plugins"));
 			foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
 				if (file.EndsWith(".dll") || file.EndsWith("VelsaRoService.exe"))
-					File.Copy(file, Path.Combine(_dir, Path.GetFileName(file)));
+					File.Copy(file, Path.Combine(_dir, file.EndsWith("VelsaRo.Plugin.FileDevice.dll") ? "plugins" : "", Path.GetFileName(file)));
 		}
 
 		public void Dispose()
@@ -33,9 +34,9 @@ namespace Tests
 				{ UseShellExecute = false });
 		}
 
-		string ServiceLog()
+		string ServiceLog(string name = "kkmgmservice.log")
 		{
-			var path = Path.Combine(_dir, "data", "logs", "kkmgmservice.log");
+			var path = Path.Combine(_dir, "data", "logs", name);
 			return File.Exists(path) ? File.ReadAllText(path) : "";
 		}
 
@@ -53,22 +54,27 @@ namespace Tests
 		}
 
 		[Fact]
-		public void StopRunsOnStopAndTheProcessEnds()
+		public void StopShutsTheInteractorAndQueuesAndTheProcessEnds()
 		{
 			TestEnv.Init();
-			File.WriteAllText(Path.Combine(_dir, "data", "config_service.ini"), "[kkm]\ntype = 5\napi_url = localhost:" + TestEnv.Api.Port +
+			File.WriteAllText(Path.Combine(_dir, "data", "config_service.ini"), "[kkm]\ntype = 5\npath = " + Path.Combine(_dir, "exchange") +
+				"\napi_url = localhost:" + TestEnv.Api.Port +
 				"\n\n[monitor]\nenabled = false\n\n[device_new]\nguid = 0123456789abcdef0123\n");
 			File.WriteAllText(Path.Combine(_dir, "data", "credentials.ini"),
 				"[credentials]\nposid = 1001\nultramegasecret = s3cret\naccesskey = KEY1001\nhttps = false\n");
 			using (var p = Start())
 			{
 				Assert.True(TestEnv.WaitFor(() => ServiceLog().Contains("Service works without GUI"), 30000));
+				Assert.True(TestEnv.WaitFor(() => ServiceLog(DeviceLog).Contains("Watching"), 30000));
 				Process.Start("kill", "-TERM " + p.Id).WaitForExit();
 				Assert.True(p.WaitForExit(60000));
 			}
 			var log = ServiceLog();
 			foreach (var line in new[] { "chunkedSenderThread is stoped", "Stopping InventoryItemsSender" })
 				Assert.Contains(line, log);
+			Assert.Contains("Stopped", ServiceLog(DeviceLog));
 		}
+
+		const string DeviceLog = "plugin-VelsaRo.Plugin.FileDevice.log";
 	}
 }

@@ -117,7 +117,7 @@ namespace TeldaDor
         /// </summary>
         public void Stop()
         {
-            // Monitoring, GUI and plugins stop before the queues are drained.
+            // Monitoring, GUI, plugins and the device interactor stop before the queues are drained.
             if (MonitoringManager.CurrentMonitoring != null)
                 MonitoringManager.CurrentMonitoring.Stop();
 
@@ -125,6 +125,8 @@ namespace TeldaDor
                 InterfaceManager.GuiCreator.Shutdown();
 
             PluginManager.Instance.Stop();
+
+            ServicePart.Interactions.KKM.KkmManager.Instance.Stop();
             
             StopQueues();
         }

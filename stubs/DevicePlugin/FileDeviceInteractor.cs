@@ -115,6 +115,8 @@ namespace VelsaRo.Plugin.FileDevice
 					var cheque = JsonConvert.DeserializeObject<ChequeModel>(File.ReadAllText(path));
 					if (cheque.Timestamp == 0)
 						cheque.Timestamp = Context.Helper.ConvertTimestamp(File.GetLastWriteTime(path));
+					if (cheque.OrigTimestamp == 0)
+						cheque.OrigTimestamp = cheque.Timestamp;
 					Context.Events.ChequeCaptured(cheque);
 				}
 				else if (name.EndsWith(".event.json"))

@@ -1,10 +1,10 @@
 #!/usr/bin/env python3
-# Replacement of the loyalty JSON-RPC API for local runs and tests (stdlib only).
+# Replacement of the loyalty JSON-RPC API for local runs (stdlib only).
 # Answers POST /device/<publickey> (the core's public-key mode, `[kkm] api_url` = localhost:<port>, https=false):
 # echoes the request id, builds results from what was sent, builds POSProfile from its settings and its clock,
 # appends every request to the record file as one JSON line, and can be told to answer an error.
 # Usage: python3 server.py [--port 8780] [--record requests.jsonl] [--settings profile.json (see DEFAULTS)]
-#          [--error-code N | --http500] [--error-methods M1,M2] [--control FILE] [--clock-offset MS]
+#          [--control FILE] [--clock-offset MS]
 # The control file is re-read on each request; "<code> [methods]" or "http500 [methods]" switches the answer,
 # an empty or missing file means normal answers. Codes: -32800 unknown terminal, -32801 blocked, -32802 invalid signature.
 import argparse, json, threading, time
@@ -25,9 +25,6 @@ ap = argparse.ArgumentParser(description="loyalty JSON-RPC API replacement")
 ap.add_argument("--port", type=int, default=8780)
 ap.add_argument("--record", default="requests.jsonl")
 ap.add_argument("--settings")
-ap.add_argument("--error-code", type=int)
-ap.add_argument("--http500", action="store_true")
-ap.add_argument("--error-methods", help="comma list; the error applies only to these methods")
 ap.add_argument("--control")
 ap.add_argument("--clock-offset", type=int, default=0, help="ms added to the server time sent in POSProfile")
 args = ap.parse_args()
@@ -44,17 +41,16 @@ def settings():
 
 def error_setting():
 	"""Returns (kind, methods): kind is None, "http500" or an int code; methods None means all."""
-	spec = None
+	spec = []
 	if args.control:
 		try:
 			with open(args.control, encoding="utf-8") as f:
 				spec = f.read().split()
 		except FileNotFoundError:
-			spec = []
-	if spec:
-		return (spec[0] if spec[0] == "http500" else int(spec[0])), (set(spec[1].split(",")) if len(spec) > 1 else None)
-	kind = "http500" if args.http500 else args.error_code
-	return kind, (set(args.error_methods.split(",")) if args.error_methods else None)
+			pass
+	if not spec:
+		return None, None
+	return (spec[0] if spec[0] == "http500" else int(spec[0])), (set(spec[1].split(",")) if len(spec) > 1 else None)
 
 
 def result_for(method, params, key):

@@ -1,4 +1,4 @@
-// Stand-in of the monitoring server for local runs and tests (plain stand-in: it does not command real machines).
+// Stand-in of the monitoring server for local runs (plain stand-in: it does not command real machines).
 // socket.io 2 (Engine.IO v3) over HTTPS: prints every event the client sends, sends the JSON-RPC commands it is
 // given to the client as socket.io "message" events (42["message","<json>"]), and saves files POSTed to any path
 // ending in /mupload (multipart, field "binaryFile") into the uploads folder.

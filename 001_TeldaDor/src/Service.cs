@@ -6,6 +6,7 @@ using TeldaDor.Common.ErrorReporter;
 using TeldaDor.SdkManager.Mi;
 using TeldaDor.ServicePart.Cheque.ChunkedSender;
 using TeldaDor.ServicePart.Event;
+using TeldaDor.ServicePart.Interactions.KKM;
 using TeldaDor.ServicePart.Inventory;
 using TeldaDor.ServicePart.Monitor;
 using TeldaDor.ServicePart.Price;
@@ -126,7 +127,7 @@ namespace TeldaDor
 
             PluginManager.Instance.Stop();
 
-            ServicePart.Interactions.KKM.KkmManager.Instance.Stop();
+            KkmManager.Instance.Stop();
             
             StopQueues();
         }

@@ -73,5 +73,29 @@ namespace Tests
 				Assert.Equal(new[] { "late" }, Texts(q.ReadAtMostN(10)));
 			}
 		}
+
+		[Fact]
+		public void ReaderKeepsUpWithAWriterThatRollsSegments()
+		{
+			const int count = 20000;
+			var read = new System.Collections.Generic.List<string>();
+			using (var q = new LogQueue(_dir, 2, 64))
+			{
+				var writer = new System.Threading.Thread(() =>
+				{
+					for (int i = 0; i < count; i++) q.Write(Text("r" + i));
+				});
+				writer.Start();
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				while (read.Count < count && watch.ElapsedMilliseconds < 60000)
+				{
+					q.WaitForData(3000);
+					read.AddRange(Texts(q.ReadAtMostN(5)));
+					q.CommitConsumed();
+				}
+				writer.Join();
+			}
+			Assert.Equal(Enumerable.Range(0, count).Select(i => "r" + i), read);
+		}
 	}
 }

@@ -160,10 +160,13 @@ namespace LogQueueLib
                 if (r != null) readed.AddRange(r);
 
                 // An exhausted non-last segment advances the reader to the next segment in the
-                // list.
-                if ((r == null || r.Count == 0) && _currentReadSegment != _segments.Last())
+                // list, under the writer's lock that guards the list.
+                lock (_writeWaitObject)
                 {
-                    _currentReadSegment = _segments.Find(_currentReadSegment).Next.Value;
+                    if ((r == null || r.Count == 0) && _currentReadSegment != _segments.Last())
+                    {
+                        _currentReadSegment = _segments.Find(_currentReadSegment).Next.Value;
+                    }
                 }
             }
             return readed;
@@ -183,11 +186,11 @@ namespace LogQueueLib
 
         public void WaitForData(int timeout = 0)
         {
-            // Returns at once when unread data exists; a write between this check and the wait may
-            // go unnoticed until the next pulse.
-            if (_currentReadSegment != _segments.Last() || _currentReadSegment.Readed < _currentReadSegment.Writen) return;
+            // Returns at once when unread data exists. The check runs under the wait lock, so a
+            // write after it pulses only once this thread waits.
             lock (_dataWaitObject)
             {
+                if (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Writen) return;
                 // A timeout of zero waits with no limit rather than returning immediately.
                 if (timeout != 0) Monitor.Wait(_dataWaitObject, timeout);
                 else Monitor.Wait(_dataWaitObject);
@@ -207,14 +210,18 @@ namespace LogQueueLib
         }
         private void Compact()
         {
-            int before = _segments.Count;
+            int before;
             // Keeps at least MaxSegments files and only deletes segments ending strictly before
-            // the consumed offset.
-            while (_segments.Count > MaxSegments &&
-                (ulong)((long)_segments.First().BaseOffest + _segments.First().Size) < Consumed)
+            // the consumed offset; the writer's lock guards the list.
+            lock (_writeWaitObject)
             {
-                _segments.First().Delete();
-                _segments.RemoveFirst();
+                before = _segments.Count;
+                while (_segments.Count > MaxSegments &&
+                    (ulong)((long)_segments.First().BaseOffest + _segments.First().Size) < Consumed)
+                {
+                    _segments.First().Delete();
+                    _segments.RemoveFirst();
+                }
             }
             Logger.Info("Removed " + (before - _segments.Count) + " segments after the compaction");
         }

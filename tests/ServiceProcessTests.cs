@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.ServiceProcess;
 using IniParser;
 using Xunit;
 
@@ -73,6 +75,14 @@ namespace Tests
 			foreach (var line in new[] { "chunkedSenderThread is stoped", "Stopping InventoryItemsSender" })
 				Assert.Contains(line, log);
 			Assert.Contains("Stopped", ServiceLog(DeviceLog));
+		}
+
+		[Fact]
+		public void InstallerRegistersTheServiceUnderLocalSystem()
+		{
+			var installers = new VelsaRoService.ProjectInstaller().Installers;
+			Assert.Equal(ServiceAccount.LocalSystem, installers.OfType<ServiceProcessInstaller>().Single().Account);
+			Assert.Equal("VelsaRoService", installers.OfType<ServiceInstaller>().Single().ServiceName);
 		}
 
 		const string DeviceLog = "plugin-VelsaRo.Plugin.FileDevice.log";

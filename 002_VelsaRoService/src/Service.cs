@@ -147,6 +147,7 @@ namespace VelsaRoService
         private void InitializeComponent()
         {
             serviceProcessInstaller1 = new ServiceProcessInstaller();
+            serviceProcessInstaller1.Account = ServiceAccount.LocalSystem;
             serviceProcessInstaller1.Password = null;
             serviceProcessInstaller1.Username = null;
             serviceProcessInstaller1.AfterInstall += new InstallEventHandler(this.serviceProcessInstaller1_AfterInstall);

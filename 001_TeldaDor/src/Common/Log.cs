@@ -25,6 +25,7 @@ namespace TeldaDor.Common
 	public static class Log
 	{
 		private static LogFactory _jsLogFactory;
+		private static readonly object JsLogFactoryLock = new object();
 		private static TimeSource _jsEventTimeSource;
 
 		public static readonly string ArchiveDirectory = Path.Combine(AppPaths.LogDirectory, "archive");
@@ -251,12 +252,13 @@ namespace TeldaDor.Common
         }
 
         /// <summary>
-        /// The factory is created lazily on first use, and that creation also sets
-        /// _jsEventTimeSource; the shown code has no lock around it.
+        /// The factory is created lazily on first use, under a lock, and that creation also sets
+        /// _jsEventTimeSource.
         /// </summary>
         private static LogFactory GetJsLogFactory()
         {
-            return _jsLogFactory ?? (_jsLogFactory = new LogFactory(CreateJsLoggingConfiguration()));
+            lock (JsLogFactoryLock)
+                return _jsLogFactory ?? (_jsLogFactory = new LogFactory(CreateJsLoggingConfiguration()));
         }
 
 		/// <summary>

@@ -228,9 +228,9 @@ namespace TeldaDor.Common.Configuration
                 foreach (var screen in rotations)
                 {
                     // Names are matched case-insensitively after trimming, e.g. " kpi, Plan "
-                    // gives Kpi, Plan; any unknown name discards the whole list.
+                    // gives Kpi, Plan; any unknown name or number discards the whole list.
                     var screenEnumSuccess = Enum.TryParse<AutomateScreensEnum>(screen.Trim(), true, out AutomateScreensEnum currentEnum);
-                    if (!screenEnumSuccess) throw new RotationSequenceArgumentException();
+                    if (!screenEnumSuccess || !Enum.IsDefined(typeof(AutomateScreensEnum), currentEnum)) throw new RotationSequenceArgumentException();
                     automateScreens.Enqueue(currentEnum);
                 }
             }

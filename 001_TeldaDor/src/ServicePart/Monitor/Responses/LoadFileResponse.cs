@@ -23,7 +23,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
                 url = (string)Parameters[ParamUrl];
             }catch (Exception)
             {
-                Error(Errors.OPERATION_IN_PROGRESS);
+                Error(Errors.INVALID_PARAMS);
                 return;
             }
             // The queue lookup runs before any URL validation, so a URL already queued is reported

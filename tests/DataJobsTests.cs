@@ -67,6 +67,9 @@ namespace Tests
 		{
 			int calls = 0;
 			TestEnv.Api.Answer = r => (string) r["method"] == "purchaseRegisterBatch" && Interlocked.Increment(ref calls) == 1 ? LocalApi.Error(r, -32001) : LocalApi.Default(r);
+			// A store folder older than 30 days, with a folder inside, goes when a cheque is stored.
+			var old = Path.Combine(AppPaths.ChequeStoreDirectory, "2001-01-01");
+			Directory.CreateDirectory(Path.Combine(old, "inner"));
 			try
 			{
 				new PluginEventsImpl().ChequeCaptured(Cheque(null, 12.5, 1700000100));
@@ -74,6 +77,7 @@ namespace Tests
 				const string number = "170000010010011250";
 				var stored = Path.Combine(AppPaths.ChequeStoreDirectory, DateTime.Now.ToString("yyyy-MM-dd"), number + ".chq");
 				Assert.True(TestEnv.WaitFor(() => File.Exists(stored)), "stored copy");
+				Assert.True(TestEnv.WaitFor(() => !Directory.Exists(old)), "old store folder left");
 				Assert.Equal(2, Sent("purchaseRegisterBatch", "receipts[*].id", number).Count);
 				Assert.Equal("Tea", (string) Receipt(number)["positions"][0]["name"]);
 				Assert.True(Reported("GmSendNormalizedChequeApiException", number), "rejected batch reported");
@@ -128,6 +132,31 @@ namespace Tests
 			finally
 			{
 				next.StopThread();
+				Directory.Delete(dir, true);
+				TestEnv.Api.Answer = LocalApi.Default;
+			}
+		}
+
+		[Fact]
+		public void RejectedBatchWithoutNormalisedChequesIsRetried()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "chunks-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Func<JObject, bool> empty = r => (string) r["method"] == "purchaseRegisterBatch" && !r["params"]["receipts"].Any();
+			int calls = 0;
+			TestEnv.Api.Answer = r => empty(r) && Interlocked.Increment(ref calls) == 1 ? LocalApi.Error(r, -32001) : LocalApi.Default(r);
+			var sender = new ChunkedChequeSenderThread(dir, 100, 500, 1, 5000);
+			sender.Start(true);
+			sender.StartWorkers();
+			try
+			{
+				sender.Add(new ExtendedGenericChequeModel());
+				Assert.True(TestEnv.WaitFor(() => TestEnv.Api.Requests("purchaseRegisterBatch").Count(empty) == 2), "batch not sent again");
+				Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(dir, "*.chqp").Length == 0), "chunk file left");
+			}
+			finally
+			{
+				sender.StopThread();
 				Directory.Delete(dir, true);
 				TestEnv.Api.Answer = LocalApi.Default;
 			}

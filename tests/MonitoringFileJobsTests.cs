@@ -85,6 +85,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ResendQueuedBehindLogArchivesIsStillDone()
+		{
+			var number = StoreCheque();
+			StorageService.MakeAppLog(false, false);
+			StorageService.MakeAppLog(false, false);
+			StorageService.ResendCheques(new List<string> { Path.Combine(ChequeSaverCommon.GetChequesDirName(), number + ".chq") });
+			Assert.True(TestEnv.WaitFor(() => TestEnv.Api.Requests("purchaseRegisterBatch").Any(r => r.ToString().Contains(number)), 20000), "queued resend dropped");
+		}
+
+		[Fact]
 		public void FailedUploadIsReportedAsOperationFailure()
 		{
 			var path = Path.Combine(AppPaths.DataDirectory, "t2other.txt");

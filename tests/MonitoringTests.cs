@@ -73,6 +73,7 @@ namespace Tests
 
 		public MonitoringTinySio Mon { get; private set; }
 		public int Connections { get; private set; }
+		public bool Linked { get { lock (_frames) return _ws != null; } }
 		public int UploadStatus = 200;
 
 		public MonitorHub()
@@ -354,6 +355,11 @@ namespace Tests
 			var connections = _hub.Connections;
 			_hub.Drop();
 			Assert.True(TestEnv.WaitFor(() => _hub.Connections == connections + 1 && _hub.Messages().Count(m => (string) m["method"] == "init") == _hub.Connections, 20000), "no reconnect with init");
+
+			_hub.Mon.Stop();
+			Assert.True(TestEnv.WaitFor(() => !_hub.Linked), "link left open after stop");
+			_hub.Mon.Start();
+			Assert.True(TestEnv.WaitFor(() => _hub.Connections == connections + 2 && _hub.Linked, 20000), "no connect after a new start");
 		}
 
 		[Fact]

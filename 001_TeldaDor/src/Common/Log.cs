@@ -161,6 +161,7 @@ namespace TeldaDor.Common
                 if (allowedLevels.Contains(LogLevel.Error)) rule.EnableLoggingForLevel(NLog.LogLevel.Error); else rule.DisableLoggingForLevel(NLog.LogLevel.Error);
                 if (allowedLevels.Contains(LogLevel.Fatal)) rule.EnableLoggingForLevel(NLog.LogLevel.Fatal); else rule.DisableLoggingForLevel(NLog.LogLevel.Fatal);
 	        }
+	        LogManager.ReconfigExistingLoggers();
 	    }
 
 
@@ -198,6 +199,7 @@ namespace TeldaDor.Common
 		public static void Disable()
 		{
 			LogManager.Configuration.LoggingRules.Clear();
+			LogManager.ReconfigExistingLoggers();
 		}
 
         private static void deleteTimer_Elapsed(object sender, ElapsedEventArgs e)

@@ -152,7 +152,7 @@ namespace TeldaDor.Common.Configuration
                 if (restored)
                 {
                     //перечитаем конфиг
-                    _ini = Parser.ReadFile(_file);
+                    _ini = Parser.ReadFile(_file, Encoding);
 
                     idata = _ini["kkm"];
                     mdata = _ini["monitor"];

@@ -208,9 +208,14 @@ namespace TeldaDor.Common.Configuration
             var getFocusOnChequeEnabled = GetBooleanValue(ini, "getfocusoncheque", false);
             var automate = GetBooleanValue(ini, "automate", false);
             
-            // int.Parse throws on a non-numeric value, unlike the other options, and so aborts
-            // Load.
-            var autorotate = ini["autorotate"] != null ? int.Parse(ini["autorotate"]) : EmptyValue;
+            // A non-numeric value is logged and leaves autorotate not configured.
+            var autorotate = EmptyValue;
+            if (ini["autorotate"] != null && !int.TryParse(ini["autorotate"], out autorotate))
+            {
+                Log.Error("CONFERR", "Invalid autorotate: " + ini["autorotate"]);
+                Config.Valid = false;
+                autorotate = EmptyValue;
+            }
             
             var noFocus = GetBooleanValue(ini, "nofocus", false);
             var modeOverrides = new ModeOverridesClass(ParseOverride(ini, "silentcheque"));
@@ -266,7 +271,7 @@ namespace TeldaDor.Common.Configuration
 
         /// <summary>
         /// Accepts "1", "0" or any case of true/false after trimming; an unrecognized value yields
-        /// true even when defaultValue is false.
+        /// defaultValue.
         /// </summary>
         private static bool GetBooleanValue(KeyDataCollection ini, string valuename, bool defaultValue)
         {
@@ -290,7 +295,7 @@ namespace TeldaDor.Common.Configuration
                     {
                         Log.Error("CONFERR", "Invalid boolean for " + valuename + ", value: " + value);
                         Config.Valid = false;
-                        isEnabled = true; // default
+                        isEnabled = defaultValue;
                     }
                 }                
             }

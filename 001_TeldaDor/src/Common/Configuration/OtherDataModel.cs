@@ -303,8 +303,9 @@ namespace TeldaDor.Common.Configuration
             {
                 _parser.WriteFile(_originalFilePath, _iniFile);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(this, "Failed to save " + _originalFilePath + ": " + e.Message);
                 return false;
             }
 
@@ -335,8 +336,9 @@ namespace TeldaDor.Common.Configuration
             {
                 _parser.WriteFile(_originalFilePath, _iniFile);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(this, "Failed to save " + _originalFilePath + ": " + e.Message);
                 return false;
             }
 

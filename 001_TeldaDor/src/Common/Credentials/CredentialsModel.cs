@@ -69,8 +69,8 @@ namespace TeldaDor.Common.Credentials
         //if we have valid temporary credentials - replace credentials file
         private static void CheckForNewTempCredentials(string modelFileName, string tempModelFileName)
         {
-            // If both files exist and the temporary one has a non-empty posid, the stored file is
-            // deleted, so Load falls through to importing the temporary file.
+            // If both files exist and the temporary one has a non-empty posid and a secret or access
+            // key, the stored file is deleted, so Load falls through to importing the temporary file.
             if (VersionControl.IsDemo) return;
             var credentialsModelPath = AppPaths.GetCredentialsModelPath(modelFileName);
             var tempCredentialsModelPath = AppPaths.GetCredentialsModelPath(tempModelFileName);
@@ -95,6 +95,7 @@ namespace TeldaDor.Common.Credentials
 
                 var ini = data["credentials"];
                 if (String.IsNullOrEmpty(ini["posid"])) throw new FormatException("Empty PosID");
+                if (String.IsNullOrEmpty(ini["ultramegasecret"]) && String.IsNullOrEmpty(ini["accesskey"])) throw new FormatException("No secret or access key");
                 return true;
 
             }
@@ -163,10 +164,9 @@ namespace TeldaDor.Common.Credentials
                 if (loaded.Set)
                 {
                     Log.Info(TAG, "Full credentials loaded from " + fileName + ", converting.");
-                    loaded.Save();
                     // The temporary file is removed only after a full import is saved; a partial
-                    // import keeps it for a later attempt.
-                    if (!VersionControl.IsDemo) File.Delete(tempModelFilePath);
+                    // import or a failed save keeps it for a later attempt.
+                    if (loaded.Save() && !VersionControl.IsDemo) File.Delete(tempModelFilePath);
                 }
                 else
                 {
@@ -203,12 +203,15 @@ namespace TeldaDor.Common.Credentials
             TimeStamp = JavaSystem.CurrentTimeMillis();
         }
 
-        public void Save()
+        /// <summary>
+        /// False when the file could not be written; the error is logged.
+        /// </summary>
+        public bool Save()
         {
             if (VersionControl.IsDemo)
             {
                 Log.Info(TAG, "Write not executed - demo mode");
-                return;
+                return false;
             }
             Log.Info(TAG, "Write");
             var file = AppPaths.GetCredentialsModelPath(_fileName);
@@ -226,12 +229,13 @@ namespace TeldaDor.Common.Credentials
                 {
                     toWrite = JsonConvert.SerializeObject(this);
                 }
-                // Errors are only logged; the caller is not told that the write failed.
                 File.WriteAllText(file, toWrite);
+                return true;
             }
             catch (Exception e)
             {
                 Log.Error(TAG, "Save encrypted error: " + e);
+                return false;
             }
         }
 

@@ -42,8 +42,9 @@ namespace TeldaDor.SdkManager.Models
                 // without a context.
                 return new SafeInteractorExecutor(interactor, _logger);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _logger.Error(_pluginClassName, "Failed to create interactor " + _type.FullName + ": " + e.Message);
                 return null;
             }
         }

@@ -35,9 +35,8 @@ namespace TeldaDor.SdkManager.SafeExecutors
                 Error(Errors.INTERNAL_ERROR, e.Message);
                 return;
             }
-            // A null result sends nothing, so the requester gets no reply from this path.
-            if (result != null)
-                Success(result);
+            // A null result is answered as an empty result.
+            Success(result ?? new Dictionary<string, object>());
         }
     }
 

@@ -71,7 +71,10 @@ namespace TeldaDor.ServicePart.Monitor {
 			SendEmptyMessage(CmdConnect);
 		}
 
-		protected override void OnStop() { }
+		protected override void OnStop() {
+			_statusTimer.Stop();
+			_controller.Stop();
+		}
 
 		private void SendJsonMessage(byte[] bytes) {
 			SendMessage(new Message(CmdWriteJson, bytes));

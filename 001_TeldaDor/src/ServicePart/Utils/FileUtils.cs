@@ -34,7 +34,6 @@ namespace TeldaDor.ServicePart.Utils {
 
    foreach (var subDirectory in directory.GetDirectories()) {
     DeleteDirectory(subDirectory.FullName);
-    subDirectory.Delete();
    }
 
    Directory.Delete(path);

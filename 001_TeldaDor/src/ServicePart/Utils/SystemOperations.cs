@@ -367,7 +367,7 @@ namespace TeldaDor.ServicePart.Utils
 
         /// <summary>
         /// Runs the command through cmd /c with no window and blocks until it exits. Its output is
-        /// not returned.
+        /// read and dropped, not returned.
         /// </summary>
         public void ExecuteCmd(string command)
         {
@@ -384,6 +384,8 @@ namespace TeldaDor.ServicePart.Utils
             };
 
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
             process.Close();
         }

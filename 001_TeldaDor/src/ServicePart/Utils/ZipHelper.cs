@@ -108,6 +108,7 @@ namespace TeldaDor.ServicePart.Utils {
                 }
             } catch (ZipException e) {
                 Log.Error("ZipHelper", "ZipException caught in CreateZip (ZipFileData): " + e.Message);
+                DeleteDirectoryIfExists(tempDirectory);
                 return false;
             }
         }

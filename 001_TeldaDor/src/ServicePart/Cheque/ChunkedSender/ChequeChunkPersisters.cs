@@ -343,9 +343,9 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                     Log.Error(this, "Failed to execute PurchaseRegister, error: " + result.Error + ", retry in " + _intervalCounter.MsecRemain());
 
                     // Send error when needed
-                    var number = l[0].Number;
+                    var number = l.Count > 0 ? l[0].Number : null;
                     // The first cheque's number stands for the whole batch, giving one report per
-                    // batch per day.
+                    // batch per day; a batch without normalised cheques has none.
                     if (IsMirilorServerError(result.Error) && !_failedChequeNumbers.Contains(number))
                     {
                         #region Create Send Error exception param

@@ -222,9 +222,9 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                         }
                     }
                 }
-                // Runs on each pass, including one that just set isRepeat, so the loop retries
-                // only once; a retrying WebException still ends with a parse error here.
-                if (response == null)
+                // A pass that set isRepeat goes round again; any other pass without a response ends
+                // with a parse error here.
+                if (response == null && !isRepeat)
                 {
                     return new SyncRequestResult(CodeParseError, "Parse error", null);
                 }

@@ -141,9 +141,9 @@ namespace TeldaDor.ServicePart.Monitor.Responses
                 }
                 catch (Exception)
                 {
-                    // If encrypting or packing fails, the same response is sent as plain JSON, so
-                    // a reply is still produced.
-                    return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(response));
+                    // If encrypting or packing fails, the caller gets the exception: a response
+                    // that should be encrypted is never sent as plain JSON.
+                    throw;
                 }
             }
             

@@ -30,8 +30,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		    //мониторинг прислал чего?
 		    if (Parameters.ContainsKey("hash"))
 		    {
-		        // If CheckParameters returns null, execution falls through to the list or single
-		        // command path below.
+		        // If CheckParameters returns null, it has already sent the error.
 		        var hash = CheckParameters("hash");
                 if (hash != null)
                 {
@@ -39,8 +38,8 @@ namespace TeldaDor.ServicePart.Monitor.Responses
                     // reported from that thread after Execute has returned.
                     var thread = new System.Threading.Thread(() => RequestCredentials(hash));
                     thread.Start();
-                    return;
                 }
+                return;
 		    }
 		    // A "list" parameter means several configurations; otherwise the parameters themselves
 		    // are treated as one configuration.

@@ -105,8 +105,8 @@ namespace TeldaDor.ServicePart.Monitor.Services
         {
             if (msg.What == CmdMakeJsLog)
             {
-                // ClearMessages drops pending messages so that repeated requests collapse into one
-                // run; resend and other-file messages do not clear the queue.
+                // ClearMessages drops pending messages of the same kind so that repeated requests
+                // collapse into one run; resend and other-file messages do not clear the queue.
                 ClearMessages();
                 _jsEventLogSubservice.MakeLog();
             }

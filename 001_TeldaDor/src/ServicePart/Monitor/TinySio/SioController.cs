@@ -11,7 +11,7 @@ namespace TeldaDor.ServicePart.Monitor.TinySio {
 	/// <summary>
 	/// Minimal socket.io client (Engine.IO v3 over a websocket) on a background thread: sends a
 	/// ping every pingInterval, hands each event payload to onPacket and reconnects when the link
-	/// drops. Outgoing messages go out as the event "message" with the data as a string.
+	/// drops, until Stop. Outgoing messages go out as the event "message" with the data as a string.
 	/// </summary>
 	public class SioController {
 		private const int ReconnectDelayMs = 5000;
@@ -22,6 +22,7 @@ namespace TeldaDor.ServicePart.Monitor.TinySio {
 		private readonly object _sendLock = new object();
 		private ClientWebSocket _socket;
 		private volatile bool _connected;
+		private volatile object _run;
 
 		public SioController(Uri uri, Action<Packet> onPacket, Action onConnect) {
 			// monitor_url may already end with the socket.io path.
@@ -38,7 +39,18 @@ namespace TeldaDor.ServicePart.Monitor.TinySio {
 		}
 
 		public void Start() {
-			new Thread(Run) { IsBackground = true, Name = "SioController" }.Start();
+			var run = _run = new object();
+			new Thread(() => Run(run)) { IsBackground = true, Name = "SioController" }.Start();
+		}
+
+		/// <summary>
+		/// Closes the link and ends the reconnect loop; Start connects again.
+		/// </summary>
+		public void Stop() {
+			_run = null;
+			lock (_sendLock) {
+				if (_socket != null) _socket.Abort();
+			}
 		}
 
 		public void Write(Packet packet) {
@@ -51,24 +63,25 @@ namespace TeldaDor.ServicePart.Monitor.TinySio {
 			}
 		}
 
-		private void Run() {
-			while (true) {
+		private void Run(object run) {
+			while (_run == run) {
 				try {
-					Connect();
+					Connect(run);
 				} catch (Exception e) {
 					Log.Error(this, "Monitoring link error: " + e.GetBaseException().Message);
 				}
-				Thread.Sleep(ReconnectDelayMs);
+				if (_run == run) Thread.Sleep(ReconnectDelayMs);
 			}
 		}
 
-		private void Connect() {
+		private void Connect(object run) {
 			var socket = new ClientWebSocket();
 			Timer pingTimer = null;
 			try {
 				Log.Info(this, "Connecting to " + _socketUri);
 				socket.ConnectAsync(_socketUri, CancellationToken.None).Wait();
 				lock (_sendLock) {
+					if (_run != run) return;
 					_socket = socket;
 				}
 				string text;

@@ -140,7 +140,7 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
      }
     }
 
-    Upload();
+    SendEmptyMessage(CmdStartUpload);
    }
 
    public bool IsFileInUploadQueue(string path) {

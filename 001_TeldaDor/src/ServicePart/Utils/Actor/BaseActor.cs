@@ -14,6 +14,7 @@ namespace TeldaDor.ServicePart.Utils.Actor {
 
 		private readonly LinkedList<Message> _messages = new LinkedList<Message>();
 		private bool _stopped;
+		private int _currentWhat;
 
 		public void Start() {
 			lock (_messages) {
@@ -40,9 +41,16 @@ namespace TeldaDor.ServicePart.Utils.Actor {
 			}
 		}
 
+		/// <summary>
+		/// Drops the pending messages of the kind being handled; other kinds stay queued.
+		/// </summary>
 		protected void ClearMessages() {
 			lock (_messages) {
-				_messages.Clear();
+				for (var node = _messages.First; node != null; ) {
+					var next = node.Next;
+					if (node.Value.What == _currentWhat) _messages.Remove(node);
+					node = next;
+				}
 			}
 		}
 
@@ -56,6 +64,7 @@ namespace TeldaDor.ServicePart.Utils.Actor {
 					if (_stopped) break;
 					msg = _messages.First.Value;
 					_messages.RemoveFirst();
+					_currentWhat = msg.What;
 				}
 				try {
 					OnMessage(msg);

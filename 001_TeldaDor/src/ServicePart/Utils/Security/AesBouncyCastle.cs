@@ -1,3 +1,4 @@
+using System;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Paddings;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -36,8 +37,9 @@ namespace TeldaDor.ServicePart.Utils.Security
 
       var result = new byte[_pbbc.GetOutputSize(input.Length)];
       var processedLength = _pbbc.ProcessBytes(input, 0, input.Length, result, 0);
-      _pbbc.DoFinal(result, processedLength);
+      processedLength += _pbbc.DoFinal(result, processedLength);
 
+      if (processedLength < result.Length) Array.Resize(ref result, processedLength);
       return result;
     }
   }

@@ -314,7 +314,7 @@ namespace Tests
 		public int GetWorkingAreaWidth() { return _core.GetWorkingAreaWidth(); }
 		public void RegisterErrorReporterForApp() { _core.RegisterErrorReporterForApp(); }
 		public void UnregisterErrorReporterForApp() { _core.UnregisterErrorReporterForApp(); }
-		public void ShowMessageСonfigCreated() { _core.ShowMessageСonfigCreated(); }
+		public void ShowMessageConfigCreated() { _core.ShowMessageConfigCreated(); }
 		public void ShowMessageConfigCreationFailed() { _core.ShowMessageConfigCreationFailed(); }
 		public void ShowMessageConfigReadFailed(Exception e) { _core.ShowMessageConfigReadFailed(e); }
 		public List<string> GetIntegrityCheckerList() { return _core.GetIntegrityCheckerList(); }

@@ -111,7 +111,7 @@ namespace Tests
 					dao.Insert(new TestDescriptor { ShortName = "t1ext", StoreExtId = store, Version = 1, ExtensionTypeString = typeof(TestExtension).AssemblyQualifiedName, ExportInterfaceTypeString = typeof(TestExport).AssemblyQualifiedName });
 				var manager = new Extensions();
 				manager.Init(dao);
-				var ext = (TestExtension) Assert.Single(manager.Extensions).ExtesionInstance;
+				var ext = (TestExtension) Assert.Single(manager.Extensions).ExtensionInstance;
 				Assert.Equal(2, ((TestDescriptor) dao.FindById(ext.Desc.Id)).Version);
 				Assert.Equal(2, ext.Desc.Version);
 				Assert.IsType<MiContext>(ext.Ctx);

@@ -121,7 +121,7 @@ namespace TeldaDor
 
             // Workers are not started here; they start only after a POS profile is obtained,
             // because the pre-send action reads OtherDataModel.Instance.PosProfile.
-            ChunkedChequeSenderThread.Inint(Path.Combine(AppPaths.DataDirectory, "chuncked_queue"),  maxChequesPerCunk: 100, chequeDelayThreshold: 500, sendWorkersNo: 4, sendAfterFailDealy: 5000);
+            ChunkedChequeSenderThread.Init(Path.Combine(AppPaths.DataDirectory, "chuncked_queue"),  maxChequesPerChunk: 100, chequeDelayThreshold: 500, sendWorkersNo: 4, sendAfterFailDelay: 5000);
             ChunkedChequeSenderThread.Instance.Start(true);
             // When the POS external id maps to a known POS id, the cheque number is regenerated
             // from the original timestamp (or the timestamp when OrigTimestamp is 0), the amount
@@ -239,7 +239,7 @@ namespace TeldaDor
                             Log.Fatal(this, "Whoops, look like this terminal is blocked. Retry in 15 minutes!");
                             // A blocked terminal waits 15 minutes, then the result is reported as
                             // a success so the retry schedule does not grow.
-                            MySleep(900000);
+                            Sleep(900000);
                             counter.ReportRequestResult(true);
                         }
                         else

@@ -29,7 +29,7 @@ namespace TeldaDor
         protected override void OnThreadRun()
         {
             DateTime startTimeInterval = DateTime.Now;
-            MySleep(SLEEP_TIME);
+            Sleep(SLEEP_TIME);
             DateTime endTimeInterval = DateTime.Now;
 
             DateTime now = DateTime.Now;
@@ -41,8 +41,8 @@ namespace TeldaDor
             if (requestTime > startTimeInterval && requestTime < endTimeInterval)
             {
                 Common.Log.Info(this, "Update time detected: " + requestTime + " in range " + startTimeInterval + " - " + endTimeInterval);
-                bool updaded = Update();
-                if (! updaded)
+                bool updated = Update();
+                if (! updated)
                 {
                     Common.Log.Fatal(this, "Update failed, let's stop thread and restart");
                     // Stops the loop before restarting so no further runs start.

@@ -50,7 +50,7 @@ namespace TeldaDor
                 if (Config.Create(configFile))
                 {
                     Log.Info("KKMServiceApp", "Generated new config file.");
-                    InterfaceManager.Core.ShowMessageСonfigCreated();
+                    InterfaceManager.Core.ShowMessageConfigCreated();
                 }
                 else
                 {

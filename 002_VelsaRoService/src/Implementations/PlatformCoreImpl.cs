@@ -52,7 +52,7 @@ namespace VelsaRoService.Implementations
         {
         }
 
-        public void ShowMessageСonfigCreated()
+        public void ShowMessageConfigCreated()
         {
         }
 

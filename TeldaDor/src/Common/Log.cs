@@ -248,7 +248,7 @@ namespace TeldaDor.Common
             GetLogger(clazz).Fatal(message);
         }
 
-        public static void UnhandledExcepton(string name,string message,Exception ex)
+        public static void UnhandledException(string name,string message,Exception ex)
         {
             LogManager.GetLogger(name).Debug(message + ": " + ex);
         }

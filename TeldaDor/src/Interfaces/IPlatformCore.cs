@@ -14,7 +14,7 @@ namespace TeldaDor.Interfaces {
         int GetWorkingAreaWidth();
         void RegisterErrorReporterForApp();
         void UnregisterErrorReporterForApp();
-        void ShowMessageСonfigCreated();
+        void ShowMessageConfigCreated();
         void ShowMessageConfigCreationFailed();
         void ShowMessageConfigReadFailed(Exception e);
         List<String> GetIntegrityCheckerList();

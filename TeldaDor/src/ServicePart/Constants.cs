@@ -21,6 +21,6 @@ namespace TeldaDor.ServicePart
 		public static readonly int MonitorConnectionPingTimeSeconds = 60;
 		public static readonly int KioskRequestTimeoutSeconds = 5;
 		public static readonly double ResendServiceIntervalSeconds = 0.5;
-		public static readonly int WwwrequestTimeoutSeconds = 7;
+		public static readonly int WwwRequestTimeoutSeconds = 7;
 	}
 }

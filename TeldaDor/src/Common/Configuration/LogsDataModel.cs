@@ -37,7 +37,7 @@ namespace TeldaDor.Common.Configuration
             get { return _maxFileSize; }
         }
 
-        private LogsDataModel(string logLevels, string maxFilesSize)
+        private LogsDataModel(string logLevels, string maxFileSize)
         {
             if (!string.IsNullOrEmpty(logLevels))
             {
@@ -64,13 +64,13 @@ namespace TeldaDor.Common.Configuration
             if (!_logLevels.Contains(LogLevel.Error)) _logLevels.Add(LogLevel.Error);
             if (!_logLevels.Contains(LogLevel.Fatal)) _logLevels.Add(LogLevel.Fatal);
 
-            if (!string.IsNullOrEmpty(maxFilesSize))
+            if (!string.IsNullOrEmpty(maxFileSize))
             {
                 try
                 {
                     // The value is taken as bytes, not megabytes. The default is 100 * 1048576 =
                     // 104857600.
-                    _maxFileSize = long.Parse(maxFilesSize);
+                    _maxFileSize = long.Parse(maxFileSize);
                 }
                 catch (Exception)
                 {

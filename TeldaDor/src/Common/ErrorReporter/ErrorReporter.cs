@@ -155,7 +155,7 @@ namespace TeldaDor.Common.ErrorReporter
             var exception = (Exception)e.ExceptionObject;
             Log.Error(TAG, "UnhandledException:" + exception.Message);
             Log.Error(TAG, exception.StackTrace);
-            Log.UnhandledExcepton(TAG, "UnhandledException", exception);
+            Log.UnhandledException(TAG, "UnhandledException", exception);
             SendException(exception, InterfaceManager.Core.GetExceptionCustomData());
             Service.StopQueues();
             // Queues are stopped first; the process then ends with exit code 710.
@@ -170,7 +170,7 @@ namespace TeldaDor.Common.ErrorReporter
             }
             if (e == null) return;
             if (e.Exception == null) return;
-            Log.UnhandledExcepton(TAG, "TaskSchedulerUnobservedTaskException", e.Exception);
+            Log.UnhandledException(TAG, "TaskSchedulerUnobservedTaskException", e.Exception);
             SendException(e.Exception, InterfaceManager.Core.GetExceptionCustomData());
             Service.StopQueues();
             Environment.Exit(710);

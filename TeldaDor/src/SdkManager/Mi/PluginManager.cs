@@ -21,7 +21,7 @@ namespace TeldaDor.SdkManager.Mi
 		private static PluginManager _instance;
 
 		private readonly CommonStructuresMigrationManager _commonStructuresMigrationManager;
-        private readonly List<LoadedExtentionInfo> _extensions;
+        private readonly List<LoadedExtensionInfo> _extensions;
         private readonly object _extensionsReadLock = new object();
 
 		/// <summary>
@@ -41,19 +41,19 @@ namespace TeldaDor.SdkManager.Mi
 		/// <summary>
 		/// Returns a copy so callers can iterate while Init changes the list.
 		/// </summary>
-		public List<LoadedExtentionInfo> Extensions {
+		public List<LoadedExtensionInfo> Extensions {
 			get
 			{
 				lock ( _extensionsReadLock )
 				{
-					return new List<LoadedExtentionInfo>(_extensions);
+					return new List<LoadedExtensionInfo>(_extensions);
 				}
 			}
 		}
 
 		public PluginManager()
 		{
-			_extensions = new List<LoadedExtentionInfo>();
+			_extensions = new List<LoadedExtensionInfo>();
 			_commonStructuresMigrationManager = new CommonStructuresMigrationManager();
 		}
 
@@ -107,7 +107,7 @@ namespace TeldaDor.SdkManager.Mi
 						var extension = (BaseExtension)Activator.CreateInstance(extensionType, new MiContext(migratedDescriptor), migratedDescriptor);
 						
 						if (extension.Init())
-							_extensions.Add(new LoadedExtentionInfo(extension, migratedDescriptor));
+							_extensions.Add(new LoadedExtensionInfo(extension, migratedDescriptor));
 						else
 							Log.Info(this, "Failed to initialize extension " + migratedDescriptor.ShortName + " with descriptor id " + migratedDescriptor.Id);
 					}

@@ -88,7 +88,7 @@ namespace TeldaDor.ServicePart.Event
             {
                 // Nothing is read from the queue until the profile is loaded, so records keep
                 // accumulating on disk meanwhile.
-                MySleep(DataWaitTimeout);
+                Sleep(DataWaitTimeout);
             }
             else if (_currentObject==null)
             {

@@ -74,7 +74,7 @@ namespace TeldaDor.ServicePart.Inventory
         {
             if (OtherDataModel.Instance.PosProfile.State != PosProfileResponseModel.ProfileState.Loaded)
             {
-                MySleep(_dataWaitTimeout);
+                Sleep(_dataWaitTimeout);
                 return;
             }
 

@@ -114,7 +114,7 @@ namespace TeldaDor.ServicePart.Price {
 
   protected override void OnThreadRun() {
    if (!(OtherDataModel.Instance.PosProfile.State == PosProfileResponseModel.ProfileState.Loaded)) {
-    MySleep(1000);
+    Sleep(1000);
     return;
    }
    

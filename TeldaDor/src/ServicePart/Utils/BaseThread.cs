@@ -15,7 +15,7 @@ namespace TeldaDor.ServicePart.Utils
         protected abstract void OnThreadRun();
         protected abstract void OnThreadStop();
 
-        protected void MySleep(int ms)
+        protected void Sleep(int ms)
         {
             Thread.Sleep(ms);
         }

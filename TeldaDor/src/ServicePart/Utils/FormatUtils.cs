@@ -44,14 +44,14 @@ namespace TeldaDor.ServicePart.Utils {
    }
   }
   
-  public static byte[] SerializePrefexedProtobuf<T>(T value) {
+  public static byte[] SerializePrefixedProtobuf<T>(T value) {
    using (var ms = new MemoryStream()) {
     Serializer.SerializeWithLengthPrefix(ms, value, PrefixStyle.Base128);
     return ms.ToArray();
    }
   }
 
-  public static List<T> DeserializePrefexedProtobuf<T>(byte[] bytes) {
+  public static List<T> DeserializePrefixedProtobuf<T>(byte[] bytes) {
    var retVal = new List<T>();
    using (var ms = new MemoryStream(bytes)) {
     retVal.AddRange(Serializer.DeserializeItems<T>(ms, PrefixStyle.Base128, 0));

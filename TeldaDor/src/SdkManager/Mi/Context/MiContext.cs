@@ -16,7 +16,7 @@ namespace TeldaDor.SdkManager.Mi.Context
 
         public MiContext(BaseDescriptor descr)
         {
-            Log = new Log4NetAdapter(descr.ShortName, descr.Id);
+            Log = new NLogAdapter(descr.ShortName, descr.Id);
             Register = new RegistrationService(descr.LocalTsConvert);
             Storage = new StorageService(AppPaths.DataDirectory, descr.ShortName, descr.Id);
             Kpi = new KpiService();

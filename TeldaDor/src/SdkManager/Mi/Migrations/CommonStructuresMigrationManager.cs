@@ -7,7 +7,7 @@ namespace TeldaDor.SdkManager.Mi.Migrations
         /// <summary>
         /// Always returns null, meaning no common migration is applied.
         /// </summary>
-        public string MigrateJsonDescriptorIfNeeded(BaseDescriptor descripor, string jsonDescriptor)
+        public string MigrateJsonDescriptorIfNeeded(BaseDescriptor descriptor, string jsonDescriptor)
         {
             return null;
         }

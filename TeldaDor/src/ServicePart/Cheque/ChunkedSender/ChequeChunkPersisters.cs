@@ -31,9 +31,9 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         /// </summary>
         private readonly Queue<ExtendedGenericChequeModel> _cheques;
         private readonly object _fileLock;
-        private bool _compleeted;
+        private bool _completed;
         public Action<ExtendedGenericChequeModel> OnChequeAdded;
-        public Action OnChunkCompleet;
+        public Action OnChunkComplete;
         public Action OnUnpersist;
 
         public int Size
@@ -49,7 +49,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
             this.ChunkFileName = chunkFileName;
             _cheques = new Queue<ExtendedGenericChequeModel>();
             _fileLock = new object();
-            _compleeted = false;
+            _completed = false;
         }
         /// <summary>
         /// Add cheque to the chunk
@@ -59,7 +59,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         {
             // A completed chunk takes no more cheques. OnChequeAdded fires after the enqueue, so
             // the handler already sees the cheque counted in Size.
-            if (_compleeted)
+            if (_completed)
                 throw new InvalidOperationException("Can't add a cheque to the compleeted chunk");
 
             _cheques.Enqueue(cheque);
@@ -90,7 +90,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         {
             // Only a completed chunk can be drained. Draining empties the queue, so Size becomes
             // 0, Unpersist can proceed, and a second call returns an empty list.
-            if (!_compleeted)
+            if (!_completed)
                 throw new InvalidOperationException("Can't get all cheques from the uncompleeted chunk");
             
             var ret = _cheques.ToList();
@@ -105,13 +105,13 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         /// <summary>
         /// Mark chunk as compleeted - cheques in chunk are ready to send
         /// </summary>
-        public void ChunkCompleete()
+        public void ChunkComplete()
         {
             // The flag is set before the handler runs, so the handler can already call
             // GetAllCheques.
-            _compleeted = true;
-            if (OnChunkCompleet != null)
-                OnChunkCompleet();
+            _completed = true;
+            if (OnChunkComplete != null)
+                OnChunkComplete();
         }
         /// <summary>
         /// Unpersist cheque chunk. Chunk file will be deleted

@@ -21,7 +21,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         {
             _chunk = chunk;
             _chunk.OnChequeAdded = Write; // subscribe to cheque add event
-            _chunk.OnChunkCompleet = ChunkCompleete; // subscribe to Compleete event
+            _chunk.OnChunkComplete = ChunkComplete; // subscribe to Complete event
             _chunk.OnUnpersist = Unpersist; // subscribe to Unpersist event
             _chequesToWrite = new BlockingCollection<ExtendedGenericChequeModel>();
 
@@ -47,7 +47,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 							    using (var f = new FileStream(_chunk.ChunkFileName, FileMode.Append))
 							    {
 								    // convert cheque to protobuf bytes
-								    var buff = FormatUtils.SerializePrefexedProtobuf(c);
+								    var buff = FormatUtils.SerializePrefixedProtobuf(c);
 								    // Each record is length-prefixed, so appended records can be
 								    // read back one by one from a file holding several cheques.
 								    f.Write(buff, 0, buff.Length);
@@ -70,7 +70,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
             _chequesToWrite.Add(cheque);
         }
 
-        private void ChunkCompleete()
+        private void ChunkComplete()
         {
             _chequesToWrite.CompleteAdding();
         }

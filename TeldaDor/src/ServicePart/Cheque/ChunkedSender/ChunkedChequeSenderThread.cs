@@ -16,10 +16,10 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 	public class ChunkedChequeSenderThread:BaseThread
 	{
 		private readonly string _storagePath;
-		private readonly int _maxChequesPerCunk;
+		private readonly int _maxChequesPerChunk;
 		private readonly int _chequeDelayThreshold;
 		private readonly int _sendWorkersNo;
-		private readonly int _sendAfterFailDealy;
+		private readonly int _sendAfterFailDelay;
 		private readonly object _workerListSyncObj = new object();
 
 		private readonly BlockingCollection<ExtendedGenericChequeModel> _inputChequesQueue;
@@ -32,20 +32,20 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
 		public static ChunkedChequeSenderThread Instance { get; private set;}
 
-		public static void Inint(string storagePath, int maxChequesPerCunk, int chequeDelayThreshold, int sendWorkersNo, int sendAfterFailDealy)
+		public static void Init(string storagePath, int maxChequesPerChunk, int chequeDelayThreshold, int sendWorkersNo, int sendAfterFailDelay)
 		{
 			// The storage directory must exist before chunks are written or scanned at start.
 			Directory.CreateDirectory(storagePath);
-		    Instance = new ChunkedChequeSenderThread(storagePath, maxChequesPerCunk, chequeDelayThreshold, sendWorkersNo, sendAfterFailDealy);
+		    Instance = new ChunkedChequeSenderThread(storagePath, maxChequesPerChunk, chequeDelayThreshold, sendWorkersNo, sendAfterFailDelay);
 		}
 
-		public ChunkedChequeSenderThread(string storagePath, int maxChequesPerCunk, int chequeDelayThreshold, int sendWorkersNo, int sendAfterFailDealy)
+		public ChunkedChequeSenderThread(string storagePath, int maxChequesPerChunk, int chequeDelayThreshold, int sendWorkersNo, int sendAfterFailDelay)
 		{
 			_storagePath = storagePath;
-			_maxChequesPerCunk = maxChequesPerCunk;
+			_maxChequesPerChunk = maxChequesPerChunk;
 			_chequeDelayThreshold = chequeDelayThreshold;
 			_sendWorkersNo = sendWorkersNo;
-			_sendAfterFailDealy = sendAfterFailDealy;
+			_sendAfterFailDelay = sendAfterFailDelay;
 
 			_chequeDelayTimer =  new System.Timers.Timer(chequeDelayThreshold);
 			_currentChunkLockObject = new object();
@@ -74,7 +74,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 				{
 					for(int i = 0; i < _sendWorkersNo; i++)
 					{
-						ChequeChunkSendWorker w = new ChequeChunkSendWorker(_outputChunksQueue, _sendAfterFailDealy);
+						ChequeChunkSendWorker w = new ChequeChunkSendWorker(_outputChunksQueue, _sendAfterFailDelay);
 						_workersList.Add(w);
 					}
 				}
@@ -130,9 +130,9 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
 			// find and add stored cheques
   
-			List<ChequeChunkPersistedModel> storedChunck = PersisntentChequeChunkFactory.GetAllChunksFromStorage(_storagePath);
+			List<ChequeChunkPersistedModel> storedChunks = PersistentChequeChunkFactory.GetAllChunksFromStorage(_storagePath);
 
-			foreach(ChequeChunkPersistedModel c in storedChunck)
+			foreach(ChequeChunkPersistedModel c in storedChunks)
 			{ 
 				// Chunks left on disk from an earlier run are queued before any new ones, so they
 				// are sent first.
@@ -157,7 +157,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
 					    // A chunk is closed as soon as it reaches the limit, e.g. with a limit of
 					    // 50 the 50th cheque closes it.
-					    if (_currentChunk.Size >= _maxChequesPerCunk)
+					    if (_currentChunk.Size >= _maxChequesPerChunk)
 						    StartNewChunkIfNeeded();
 				    }
 			    }
@@ -180,7 +180,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 		    }
 
 		    if (_currentChunk != null)
-				_currentChunk.ChunkCompleete();
+				_currentChunk.ChunkComplete();
 
 			// Adding is closed after the last chunk is completed so workers can drain the queue
 			// and stop.
@@ -201,18 +201,18 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 			// chunk files.
 			if(_currentChunk == null)
 			{
-				_currentChunk = PersisntentChequeChunkFactory.GetEmptyPersisntenChunk(_storagePath);
+				_currentChunk = PersistentChequeChunkFactory.GetEmptyPersistentChunk(_storagePath);
 			}
 			else if(_currentChunk.Size > 0)
 			{
 				// do close and write actions
-				ChequeChunkPersistedModel oldChank = _currentChunk;
+				ChequeChunkPersistedModel oldChunk = _currentChunk;
 				// The new chunk is set before the old one is handed off, so the next cheque always
 				// has somewhere to go.
-				_currentChunk = PersisntentChequeChunkFactory.GetEmptyPersisntenChunk(_storagePath);
+				_currentChunk = PersistentChequeChunkFactory.GetEmptyPersistentChunk(_storagePath);
 
-				oldChank.ChunkCompleete();
-				_outputChunksQueue.Add(oldChank);
+				oldChunk.ChunkComplete();
+				_outputChunksQueue.Add(oldChunk);
 			}
 		}
 

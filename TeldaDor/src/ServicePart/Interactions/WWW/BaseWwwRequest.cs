@@ -154,7 +154,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                 try
                 {
                     var wr = (HttpWebRequest) WebRequest.Create(_uri);
-                    wr.Timeout = Constants.WwwrequestTimeoutSeconds*1000;
+                    wr.Timeout = Constants.WwwRequestTimeoutSeconds*1000;
                     wr.Method = "POST";
                     wr.ContentType = "application/json";
                     wr.ContentLength = data.Length;

@@ -41,7 +41,7 @@ namespace TeldaDor.ServicePart.Monitor.Downloader {
 			SendEmptyMessage(CmdStartDownload);
 		}
 
-		public bool IsFileInDownloadQeueue(string url) {
+		public bool IsFileInDownloadQueue(string url) {
 			lock (_files) {
 				return _files.Any(f => f.Url == url);
 			}

@@ -28,7 +28,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
             }
             // The queue lookup runs before any URL validation, so a URL already queued is reported
             // as in progress even when it would fail the checks below.
-            if (DownloaderThreadSync.Instance.IsFileInDownloadQeueue(url))
+            if (DownloaderThreadSync.Instance.IsFileInDownloadQueue(url))
             {
                 Error(Errors.OPERATION_IN_PROGRESS);
             }

@@ -78,20 +78,20 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 			var models = new List<PosConfigModel>(arr.Count);
 			foreach (var t in arr)
 			{
-				var sigleConfigObj = (JObject)t;
-				var sigleConfigDict = sigleConfigObj.ToObject<Dictionary<string, object>>();
-				var sigleConfigModel = CreateModel(sigleConfigDict);
-				if (sigleConfigModel == null)
+				var singleConfigObj = (JObject)t;
+				var singleConfigDict = singleConfigObj.ToObject<Dictionary<string, object>>();
+				var singleConfigModel = CreateModel(singleConfigDict);
+				if (singleConfigModel == null)
 				{
 					Error(Errors.INVALID_PARAMS);
 					return false;
 				}
-				models.Add(sigleConfigModel);
+				models.Add(singleConfigModel);
 			}
 			foreach (var model in models)
 			{
-				var sigleConfigModel = model;
-				ConfigureModel(sigleConfigModel);
+				var singleConfigModel = model;
+				ConfigureModel(singleConfigModel);
 			}
 			return true;
 		}
@@ -99,13 +99,13 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		//обработка команды на одну перенастройку
 		private bool ProcessSingleCommand(IDictionary<string, object> p)
 		{
-			var sigleConfigModel = CreateModel(p);
-			if (sigleConfigModel == null)
+			var singleConfigModel = CreateModel(p);
+			if (singleConfigModel == null)
 			{
 				Error(Errors.INVALID_PARAMS);
 				return false;
 			}
-			ConfigureModel(sigleConfigModel);
+			ConfigureModel(singleConfigModel);
 		    return true;
 		}
 

@@ -113,7 +113,7 @@ namespace TeldaDor.ServicePart.Monitor.Services
             else if(msg.What == CmdDeleteJsArchiveFile)
             {
                 ClearMessages();
-                _jsEventLogSubservice.DeleteArhiveFile();
+                _jsEventLogSubservice.DeleteArchiveFile();
             }
             else if (msg.What == CmdMakeAppLog)
             {

@@ -110,7 +110,7 @@ namespace TeldaDor.ServicePart.Utils.Tests
         {
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             // The timeout is converted from seconds to milliseconds, e.g. 30 becomes 30000.
-            request.Timeout = Constants.WwwrequestTimeoutSeconds * 1000;
+            request.Timeout = Constants.WwwRequestTimeoutSeconds * 1000;
             request.Method = "GET";
             request.KeepAlive = true;
             HttpWebResponse response = (HttpWebResponse) request.GetResponse();

@@ -83,7 +83,7 @@ namespace TeldaDor.ServicePart.Monitor.Services.Subservices
         /// <summary>
         /// удаление архива с логами JS
         /// </summary>
-        public void DeleteArhiveFile()
+        public void DeleteArchiveFile()
         {
             var path = Path.Combine(AppPaths.DataDirectory, ARCHIVE_FILE_NAME);
             FileUtils.SafeDeleteFile(path);

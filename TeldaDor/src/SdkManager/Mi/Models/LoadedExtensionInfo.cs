@@ -6,16 +6,16 @@ namespace TeldaDor.SdkManager.Mi.Models
 	/// <summary>
 	/// Pairs a running module with its descriptor and keeps start and stop idempotent.
 	/// </summary>
-	public class LoadedExtentionInfo
+	public class LoadedExtensionInfo
 	{
-		public BaseExtension ExtesionInstance { get; private set; }
+		public BaseExtension ExtensionInstance { get; private set; }
 		public BaseDescriptor Descriptor { get; private set; }
 		public bool IsRunning { get; private set; }
 		private readonly object StartStopLock = new object();
 
-		public LoadedExtentionInfo(BaseExtension extensionInstance, BaseDescriptor descriptor)
+		public LoadedExtensionInfo(BaseExtension extensionInstance, BaseDescriptor descriptor)
 		{
-			ExtesionInstance = extensionInstance;
+			ExtensionInstance = extensionInstance;
 			Descriptor = descriptor;
 		}
 
@@ -33,7 +33,7 @@ namespace TeldaDor.SdkManager.Mi.Models
 					TeldaDor.Common.Log.Warn(this, "Extension " + Descriptor.Id + " already started");
 					return true;
 				}
-				var result = ExtesionInstance.Start();
+				var result = ExtensionInstance.Start();
 				IsRunning = result;
 				return result;
 			}
@@ -49,7 +49,7 @@ namespace TeldaDor.SdkManager.Mi.Models
 					TeldaDor.Common.Log.Warn(this, "Extension " + Descriptor.Id + " already stopped");
 					return true;
 				}
-				var result = ExtesionInstance.Stop();
+				var result = ExtensionInstance.Stop();
 				// The module counts as running until a stop succeeds.
 				IsRunning = !result;
 				return result;

@@ -15,11 +15,11 @@ namespace TeldaDor.SdkManager.Mi.Context
     /// Gives each plugin its own NLog factory writing to ext-{id}-{name}.log, kept apart from the
     /// main log configuration.
     /// </summary>
-    public class Log4NetAdapter : ILogger
+    public class NLogAdapter : ILogger
     {
         private readonly LogFactory _factory;
 
-        public Log4NetAdapter(string name, int id)
+        public NLogAdapter(string name, int id)
         {
             LoggingConfiguration config = new LoggingConfiguration();
 

@@ -12,7 +12,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
     /// <summary>
     /// Creates new chunk files and rebuilds chunks from files left on disk.
     /// </summary>
-    public static class PersisntentChequeChunkFactory
+    public static class PersistentChequeChunkFactory
     {
         /// <summary>
         /// Not synchronized; it is safe only while one thread creates chunks.
@@ -20,7 +20,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         private static ulong _chunksCreated;
         private const string ChunkFileExt = ".chqp";
 
-        public static ChequeChunkPersistedModel GetEmptyPersisntenChunk(string storagePath)
+        public static ChequeChunkPersistedModel GetEmptyPersistentChunk(string storagePath)
         {
             var chunk = new ChequeChunkPersistedModel(Path.Combine(storagePath, GenerateChunkFileName()));
             new ChequeChunkWriter(chunk);
@@ -61,7 +61,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                         ChequeChunkPersistedModel c = new ChequeChunkPersistedModel(f.FullName);
                         // Reads the whole file into memory at once, so a very large chunk costs
                         // its full size in RAM.
-                        List<ExtendedGenericChequeModel> cheques = FormatUtils.DeserializePrefexedProtobuf<ExtendedGenericChequeModel>(File.ReadAllBytes(f.FullName));
+                        List<ExtendedGenericChequeModel> cheques = FormatUtils.DeserializePrefixedProtobuf<ExtendedGenericChequeModel>(File.ReadAllBytes(f.FullName));
 
                         foreach(ExtendedGenericChequeModel cm in cheques)
                         {
@@ -71,7 +71,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
                         // A restored chunk is closed at once and never takes new cheques, and its
                         // cheques are registered as still queued.
-                        c.ChunkCompleete();
+                        c.ChunkComplete();
 
                         chunks.Add(c);
                     }

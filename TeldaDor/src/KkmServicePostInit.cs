@@ -71,9 +71,9 @@ namespace TeldaDor
                 {
                     // Without a configured proxy, keeps the system default proxy but authenticates
                     // it with the logged-on user's credentials.
-                    var wr = WebRequest.DefaultWebProxy;
-                    wr.Credentials = CredentialCache.DefaultCredentials;
-                    WebRequest.DefaultWebProxy = wr;
+                    var defaultProxy = WebRequest.DefaultWebProxy;
+                    defaultProxy.Credentials = CredentialCache.DefaultCredentials;
+                    WebRequest.DefaultWebProxy = defaultProxy;
                 }
             }
             catch (Exception e)
@@ -134,13 +134,13 @@ namespace TeldaDor
                         cheque.CoreNormalizedModel.PosExtId);
                     if (!string.IsNullOrEmpty(posMapResult))
                     {
-                        CoreNormalizedChequeModel newNormalizedCheque = cheque.CoreNormalizedModel;
-                        string oldNumber = newNormalizedCheque.Number;
+                        CoreNormalizedChequeModel normalizedCheque = cheque.CoreNormalizedModel;
+                        string oldNumber = normalizedCheque.Number;
                         cheque.CoreNormalizedModel.Number = CoreNormalizedChequeModel.GenerateNumber(
-                            newNormalizedCheque.OrigTimestamp == 0 ? newNormalizedCheque.Timestamp : newNormalizedCheque.OrigTimestamp,
-                            newNormalizedCheque.Amount,
+                            normalizedCheque.OrigTimestamp == 0 ? normalizedCheque.Timestamp : normalizedCheque.OrigTimestamp,
+                            normalizedCheque.Amount,
                             posMapResult);
-                        Log.Info(this, "Change id from " + oldNumber + " to " + newNormalizedCheque.Number);
+                        Log.Info(this, "Change id from " + oldNumber + " to " + normalizedCheque.Number);
                     }
                 }
             });
@@ -172,7 +172,7 @@ namespace TeldaDor
 
             // Blocks startup until a profile arrives; retry delays step through 0, 5 s, 30 s, 1
             // min, 5 min and 10 min.
-            var PosProfileRequest = new PosProfileWwwRequest();
+            var posProfileRequest = new PosProfileWwwRequest();
             PosProfileResponseModel profile = null;
             var counter = new RequestIntervalCounter(
                 new System.Collections.Generic.List<ulong> { 0, 5000, 30000, 60000, 300000, 600000 },
@@ -186,8 +186,8 @@ namespace TeldaDor
                 }
                 else
                 {
-                    PosProfileRequest.UpdateStartTime();
-                    SyncRequestResult requestResult = PosProfileRequest.Execute();
+                    posProfileRequest.UpdateStartTime();
+                    SyncRequestResult requestResult = posProfileRequest.Execute();
                     if (requestResult.Error == WwwRequestErrorType.OK)
                     {
                         profile = (PosProfileResponseModel) requestResult.Data;
@@ -283,14 +283,14 @@ namespace TeldaDor
                     Log.Info(this, "Service works with GUI, starting!");
                     if (!VersionControl.IsDemo)
                     {
-                        System.Timers.Timer ScreenLogTimer = new System.Timers.Timer();
-                        ScreenLogTimer.Elapsed += (sender, e) => 
+                        System.Timers.Timer screenLogTimer = new System.Timers.Timer();
+                        screenLogTimer.Elapsed += (sender, e) => 
                         {
                             StorageService.MakeJsLog();
                         };
                         // Makes a JS log once an hour (60000 ms × 60).
-                        ScreenLogTimer.Interval = 60000 * 60;
-                        ScreenLogTimer.Start();
+                        screenLogTimer.Interval = 60000 * 60;
+                        screenLogTimer.Start();
                     }
                     InterfaceManager.GuiCreator.Start();
                     InterfaceManager.GuiCreator.EnableKeyboardHook();

@@ -71,7 +71,7 @@ namespace TeldaDor
         /// </summary>
         private bool Update()
         {
-            var PosProfileRequest = new PosProfileWwwRequest();
+            var posProfileRequest = new PosProfileWwwRequest();
             var counter = new RequestIntervalCounter(
                 new System.Collections.Generic.List<ulong> { 0, 5000, 30000, 60000, 300000, 600000 },
                 500
@@ -84,8 +84,8 @@ namespace TeldaDor
                 }
                 else
                 {
-                    PosProfileRequest.UpdateStartTime();
-                    SyncRequestResult requestResult = PosProfileRequest.Execute();
+                    posProfileRequest.UpdateStartTime();
+                    SyncRequestResult requestResult = posProfileRequest.Execute();
                     if (requestResult.Error == WwwRequestErrorType.OK)
                     {
                         PosProfileResponseModel profile = (PosProfileResponseModel) requestResult.Data;

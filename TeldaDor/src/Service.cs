@@ -85,7 +85,7 @@ namespace TeldaDor
             {
                 // Only checked when TerminalType is set. Values other than RDP or Console
                 // (case-insensitive) pass without a check. A mismatch exits with code 709.
-                bool rdp = this.isRdp();
+                bool rdp = this.IsRdp();
                 if ("RDP".Equals(Config.KkmData.TerminalType, StringComparison.OrdinalIgnoreCase))
                 {
                     if (!rdp)
@@ -155,7 +155,7 @@ namespace TeldaDor
         /// Detect if suite service running under terminal server
         /// </summary>
         /// <returns>true if under terminal server (RDP)</returns>
-        private Boolean isRdp()
+        private Boolean IsRdp()
         {
             // Three checks in turn; the first positive wins: the session API, then SESSIONNAME
             // starting with "RDP-" (e.g. "RDP-Tcp#3"), then a nonzero SM_REMOTESESSION. A missing

@@ -217,7 +217,7 @@ namespace TeldaDor.Common.Configuration
 
                 // Mirrors the current pos id into [profile] posid in the main config.
                 if (ServiceCredentials.Set)
-                    SavePosid(ServiceCredentials.PosId);
+                    SavePosId(ServiceCredentials.PosId);
             }
             catch (Exception e)
             {
@@ -375,7 +375,7 @@ namespace TeldaDor.Common.Configuration
         /// section or key is missing or the value differs.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        private static void SavePosid(string actualPosId)
+        private static void SavePosId(string actualPosId)
         {
             try
             {

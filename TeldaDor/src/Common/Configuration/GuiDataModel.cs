@@ -157,7 +157,7 @@ namespace TeldaDor.Common.Configuration
                 screenMode = new NormalScreenMode();
             }
 
-            screenMode.checkOverridesFromConfig(ini);
+            screenMode.CheckOverridesFromConfig(ini);
 
             // Keys
 

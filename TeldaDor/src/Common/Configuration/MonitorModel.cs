@@ -51,16 +51,16 @@ namespace TeldaDor.Common.Configuration
 
             if (inimonitor.ContainsKey("type"))
             {
-                bool lt = Enum.TryParse(inimonitor["type"], out type);
-                if (!lt) type = MonitoringTypes.SIO;
+                bool parsed = Enum.TryParse(inimonitor["type"], out type);
+                if (!parsed) type = MonitoringTypes.SIO;
             }
 
             // -1 (Timeout_NotSet) means no interval was configured or the value failed to parse.
             int timeout = Timeout_NotSet;
             if (inimonitor.ContainsKey("timeout"))
             {
-                bool lt = Int32.TryParse(inimonitor["timeout"], out timeout);
-                if (!lt) timeout = Timeout_NotSet;
+                bool parsed = Int32.TryParse(inimonitor["timeout"], out timeout);
+                if (!parsed) timeout = Timeout_NotSet;
             }
 
             // Boolean.Parse throws if "enabled" is missing or not true/false, so that key is

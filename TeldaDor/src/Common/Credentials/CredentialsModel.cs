@@ -45,7 +45,7 @@ namespace TeldaDor.Common.Credentials
             get { return !String.IsNullOrEmpty(PosPublicKey) || !String.IsNullOrEmpty(PosId) && !String.IsNullOrEmpty(PosSecretKey); }
         }
 
-        private static byte[] _sks = null;
+        private static byte[] _encryptionKey = null;
 
         public static void Init()
         {
@@ -58,11 +58,11 @@ namespace TeldaDor.Common.Credentials
         private static void Init(string encKey)
         {
             Log.Info(TAG, "Init FileModelManager");
-            // With a null key, _sks stays null and Save writes plain JSON instead of encrypting.
+            // With a null key, _encryptionKey stays null and Save writes plain JSON instead of encrypting.
             if (encKey != null)
             {
-                _sks = Encoding.UTF8.GetBytes(encKey);
-                Log.Info(TAG, "Key length is " + _sks.Length);
+                _encryptionKey = Encoding.UTF8.GetBytes(encKey);
+                Log.Info(TAG, "Key length is " + _encryptionKey.Length);
             }
         }
 
@@ -219,10 +219,10 @@ namespace TeldaDor.Common.Credentials
             {
                 string toWrite;
                 // Without a key from Init, the model is written as plain JSON.
-                if (_sks != null)
+                if (_encryptionKey != null)
                 {
                     var c = new AesBouncyCastle();
-                    c.SetKey(_sks);
+                    c.SetKey(_encryptionKey);
                     toWrite = ByteArrayToHexstring(c.Encrypt(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this))));
                 }
                 else
@@ -271,21 +271,21 @@ namespace TeldaDor.Common.Credentials
                 }
                 catch (JsonReaderException)
                 {
-                    if (_sks != null)
+                    if (_encryptionKey != null)
                     {
                         Log.Info(TAG, "JSONException during parse " + file + " try to decrypt");
                         // Если ошибка произошла дешифруем
                         try
                         {
                             var c = new AesBouncyCastle();
-                            c.SetKey(_sks);
+                            c.SetKey(_encryptionKey);
                             var enc = HexstringToByteArray(clearFs);
                             var decClear = c.Decrypt(enc);
                             clearFs = Encoding.UTF8.GetString(decClear);
-                            var model1 = JsonConvert.DeserializeObject<CredentialsModel>(clearFs);
-                            model1._fileName = fileName;
-                            Log.Info(TAG, "file " + file + " decrypted and loaded, file name: " + model1._fileName);
-                            return model1;
+                            var decryptedModel = JsonConvert.DeserializeObject<CredentialsModel>(clearFs);
+                            decryptedModel._fileName = fileName;
+                            Log.Info(TAG, "file " + file + " decrypted and loaded, file name: " + decryptedModel._fileName);
+                            return decryptedModel;
                         }
                         catch (Exception e)
                         {

@@ -17,9 +17,9 @@ namespace TeldaDor.SdkManager.Implementations
 			_pluginName = pluginName;
 			// The "VelsaRo.Plugin." prefix is removed once; for "VelsaRo.Plugin.Foo" the
 			// data folder is named "Foo".
-			int fnIndex = _pluginName.IndexOf("VelsaRo.Plugin.", StringComparison.InvariantCulture);
-			if (fnIndex != -1)
-				_pluginName = pluginName.Remove(fnIndex, "VelsaRo.Plugin.".Length);
+			int indexOfPrefix = _pluginName.IndexOf("VelsaRo.Plugin.", StringComparison.InvariantCulture);
+			if (indexOfPrefix != -1)
+				_pluginName = pluginName.Remove(indexOfPrefix, "VelsaRo.Plugin.".Length);
 
 		}
 

@@ -32,7 +32,7 @@ namespace TeldaDor.SdkManager.Implementations
 			List<CoreChequeAttributesModel> attributes = cheque.Attributes.Select(attr => new CoreChequeAttributesModel(attr.Name, attr.Value)).ToList();
 
 			// The POS id always comes from the service credentials, whatever id the add-on set.
-			CoreNormalizedChequeModel Cheque = new CoreNormalizedChequeModel(cheque.SynthPosExtId,
+			CoreNormalizedChequeModel normalizedCheque = new CoreNormalizedChequeModel(cheque.SynthPosExtId,
 			   Config.ServiceCredentials.PosId,
 			   cheque.Token,
 			   cheque.Amount,
@@ -49,16 +49,16 @@ namespace TeldaDor.SdkManager.Implementations
 			};
 			// The add-on timestamp is set first, and the profile correction below is added on top
 			// of it.
-			Cheque.UpdateTimestamp(cheque.Timestamp);
+			normalizedCheque.UpdateTimestamp(cheque.Timestamp);
 			if (OtherDataModel.Instance.PosProfile != null)
 			{
 				if (Config.KkmData.TimeCorrection)
-					Cheque.UpdateTimestamp(Cheque.Timestamp + OtherDataModel.Instance.PosProfile.Delta / 1000);
+					normalizedCheque.UpdateTimestamp(normalizedCheque.Timestamp + OtherDataModel.Instance.PosProfile.Delta / 1000);
 
 			}
 			// Captured receipt totals are updated before the receipt is queued for sending.
 			OtherDataModel.Instance.NotifyChequeCaptured(cheque.Amount);
-			GenericChequeNotificationSender.SendChequeCaptured(new ExtendedGenericChequeModel(Cheque));
+			GenericChequeNotificationSender.SendChequeCaptured(new ExtendedGenericChequeModel(normalizedCheque));
 		}
 
 		public void RegisterEvent(EventModel e)

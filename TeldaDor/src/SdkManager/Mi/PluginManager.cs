@@ -22,7 +22,7 @@ namespace TeldaDor.SdkManager.Mi
 
 		private readonly CommonStructuresMigrationManager _commonStructuresMigrationManager;
         private readonly List<LoadedExtensionInfo> _extensions;
-        private readonly object _extensionsReadLock = new object();
+        private readonly object _extensionsLock = new object();
 
 		/// <summary>
 		/// A lazy singleton; the lock makes creation happen once across threads.
@@ -44,7 +44,7 @@ namespace TeldaDor.SdkManager.Mi
 		public List<LoadedExtensionInfo> Extensions {
 			get
 			{
-				lock ( _extensionsReadLock )
+				lock ( _extensionsLock )
 				{
 					return new List<LoadedExtensionInfo>(_extensions);
 				}
@@ -63,7 +63,7 @@ namespace TeldaDor.SdkManager.Mi
 		/// </summary>
 		public void Init(DescriptorDao ddao)
 		{
-			lock ( _extensionsReadLock )
+			lock ( _extensionsLock )
             {
 				foreach (var descriptor in ddao.FindAll())
 				{

@@ -22,13 +22,13 @@ namespace TeldaDor.SdkManager.Models
         {
             // The file name drops the prefix "VelsaRo.Plugin.". For example,
             // VelsaRo.Plugin.Foo.Config gives plugin.Foo.Config.xml.
-            string pluginPrefix = type.FullName;
-            int indexOfPrefix = pluginPrefix.IndexOf("VelsaRo.Plugin.", StringComparison.InvariantCulture);
+            string typeName = type.FullName;
+            int indexOfPrefix = typeName.IndexOf("VelsaRo.Plugin.", StringComparison.InvariantCulture);
 
             if (indexOfPrefix != -1)
-                pluginPrefix = pluginPrefix.Remove(indexOfPrefix, "VelsaRo.Plugin.".Length);
+                typeName = typeName.Remove(indexOfPrefix, "VelsaRo.Plugin.".Length);
 
-            _configFilePath = Path.Combine(AppPaths.DataDirectory, "plugin." + pluginPrefix + ".xml");
+            _configFilePath = Path.Combine(AppPaths.DataDirectory, "plugin." + typeName + ".xml");
             _type = type;
             _domain = domain;
             _logger = logger;

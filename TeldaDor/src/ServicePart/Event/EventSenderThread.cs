@@ -58,12 +58,12 @@ namespace TeldaDor.ServicePart.Event
             }
         }
 
-        public EventSenderThread(string baseDirectory, Func<EventModel, bool> eventSendAction = null, Func<System.Collections.Generic.List<KpiValueModel>, bool> kpiValueSendAction = null)
+        public EventSenderThread(string baseDirectory, Func<EventModel, bool> eventSendAction = null, Func<System.Collections.Generic.List<KpiValueModel>, bool> kpiValuesSendAction = null)
         {
             _baseDirectory = baseDirectory;
             _instance = this;
             _eventSendAction = eventSendAction ?? DefaultEventSendAction;
-            _kpiValuesSendAction = kpiValueSendAction ?? DefaultKpiValuesSendAction;
+            _kpiValuesSendAction = kpiValuesSendAction ?? DefaultKpiValuesSendAction;
             // Backoff steps in milliseconds between send attempts; the counter moves along this
             // list on failures and back on success.
             _intervalCounter = new RequestIntervalCounter(new System.Collections.Generic.List<ulong> {0, 200, 500, 1000, 5000, 30000, 60000}, 100);
@@ -96,17 +96,17 @@ namespace TeldaDor.ServicePart.Event
                 _queue.WaitForData(DataWaitTimeout);
                 // One record at a time, so a failed send blocks only that record and ordering is
                 // preserved.
-                var rar = _queue.ReadAtMostN(1);
-                if (rar!=null && rar.Count>0)
+                var records = _queue.ReadAtMostN(1);
+                if (records!=null && records.Count>0)
                 {
-                    var queueRecordModel = rar.First();
+                    var queueRecordModel = records.First();
                     switch (queueRecordModel.DataType)
                     {
                         case EventRecordType:
-                            _currentObject = FormatUtils.DeserializeProtobuf<EventModel>(rar.First().Data);
+                            _currentObject = FormatUtils.DeserializeProtobuf<EventModel>(records.First().Data);
                             break;
                         case KpiValuesRecordType:
-                            _currentObject = FormatUtils.DeserializeProtobuf<System.Collections.Generic.List<KpiValueModel>>(rar.First().Data);
+                            _currentObject = FormatUtils.DeserializeProtobuf<System.Collections.Generic.List<KpiValueModel>>(records.First().Data);
                             break;
                         default:
                             // An unknown type leaves _currentObject null and nothing is committed,
@@ -129,14 +129,14 @@ namespace TeldaDor.ServicePart.Event
 
                 // начинаем отправлять
                 Func<bool> sendMethod = null;
-                var curtype = _currentObject.GetType();
-                if (curtype==typeof(EventModel))
+                var currentType = _currentObject.GetType();
+                if (currentType==typeof(EventModel))
                 {
                     // The lambda captures the field, so it sends whatever _currentObject holds
                     // when invoked.
                     sendMethod = () => _eventSendAction.Invoke((EventModel) _currentObject);
                 }
-                else if (curtype==typeof(System.Collections.Generic.List<KpiValueModel>))
+                else if (currentType==typeof(System.Collections.Generic.List<KpiValueModel>))
                 {
                     sendMethod = () => _kpiValuesSendAction.Invoke((System.Collections.Generic.List<KpiValueModel>) _currentObject);
                 }
@@ -193,9 +193,9 @@ namespace TeldaDor.ServicePart.Event
             {
                 // The field is cleared before Dispose so other callers see null instead of a
                 // disposed queue.
-                var a = _queue;
+                var queue = _queue;
                 _queue = null;
-                a.Dispose();
+                queue.Dispose();
             }
         }
 

@@ -52,10 +52,10 @@ namespace TeldaDor.ServicePart.Models
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void SetToken(String newtoken)
+        public void SetToken(String newToken)
         {
             Log.Info(this, "Token set");
-            _token = newtoken;
+            _token = newToken;
         }
     }
 }

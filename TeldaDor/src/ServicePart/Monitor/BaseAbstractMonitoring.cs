@@ -23,10 +23,10 @@ namespace TeldaDor.ServicePart.Monitor {
 		private static readonly int CmdCall = CmdOffset + 2;
 		protected static readonly int CmdMonitoringOffset = CmdOffset + 100;
 
-		protected CredentialsModel _cModel;
+		protected CredentialsModel _credentials;
 
 		protected BaseAbstractMonitoring() {
-			_cModel = Config.ServiceCredentials;
+			_credentials = Config.ServiceCredentials;
 		}
 
 		public bool CanRun() {
@@ -88,8 +88,8 @@ namespace TeldaDor.ServicePart.Monitor {
 		protected override void OnMessage(Message msg) {
 			if (msg.What == CmdReconnect) {
 				// Credentials or their status changed: later status reports carry the new state.
-				_cModel = Config.ServiceCredentials;
-				Log.Info(this, "Credentials status now " + _cModel.CredentialsStatus);
+				_credentials = Config.ServiceCredentials;
+				Log.Info(this, "Credentials status now " + _credentials.CredentialsStatus);
 			} else if (msg.What == CmdCall) {
 				((Action) msg.Obj)();
 			}

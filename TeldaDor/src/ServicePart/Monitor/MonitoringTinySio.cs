@@ -63,7 +63,7 @@ namespace TeldaDor.ServicePart.Monitor {
 			}, () => {
 				// This runs when the controller connects, so the init handshake goes out ahead of
 				// any status report sent on that connection.
-				SendJsonMessage(new InitCommand(_cModel).Create());
+				SendJsonMessage(new InitCommand(_credentials).Create());
 			});
 		}
 
@@ -104,7 +104,7 @@ namespace TeldaDor.ServicePart.Monitor {
 				_statusTimer.Start();
 			} else if(msg.What == CmdReconnect) {
 			} else if(msg.What == CmdStatus) {
-				SendJsonMessage(new StatusCommand(_cModel).Create());
+				SendJsonMessage(new StatusCommand(_credentials).Create());
 			} else if(msg.What == CmdWriteJson) {
 				// This relies on Obj holding the byte array that SendJsonMessage packed.
 				SendJsonMessageImpl((byte[]) msg.Obj);
@@ -112,11 +112,11 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		public override void SendError(Object id, int code, Object data) {
-			SendJsonMessage(BaseMonitorResponse.GenerateError(_cModel, id, code, data));
+			SendJsonMessage(BaseMonitorResponse.GenerateError(_credentials, id, code, data));
 		}
 
 		public override void SendResult(Object id, Dictionary<String, Object> result) {
-			SendJsonMessage(BaseMonitorResponse.GenerateResult(_cModel, id, result));
+			SendJsonMessage(BaseMonitorResponse.GenerateResult(_credentials, id, result));
 		}
 
 		protected override void OnChequeReady(String file) {
@@ -126,7 +126,7 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnChequeFailed(String reason) {
-			SendJsonMessage(new OperationFailedCommand(_cModel, "cheque", reason).Create());
+			SendJsonMessage(new OperationFailedCommand(_credentials, "cheque", reason).Create());
 		}
 
 		protected override void OnLogReady(String file) {
@@ -136,7 +136,7 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnLogFailed(String reason) {
-			SendJsonMessage(new OperationFailedCommand(_cModel, "log", reason).Create());
+			SendJsonMessage(new OperationFailedCommand(_credentials, "log", reason).Create());
 		}
 
 		protected override void OnPhotoReady(String file) {
@@ -146,7 +146,7 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnPhotoFailed(String reason) {
-			SendJsonMessage(new OperationFailedCommand(_cModel, "debug", reason).Create());
+			SendJsonMessage(new OperationFailedCommand(_credentials, "debug", reason).Create());
 		}
 
 		protected override void OnStoreReady(String file) {
@@ -156,7 +156,7 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnStoreFailed(String reason) {
-			SendJsonMessage(new OperationFailedCommand(_cModel, "store", reason).Create());
+			SendJsonMessage(new OperationFailedCommand(_credentials, "store", reason).Create());
 		}
 
 		protected override void OnJsLogReady(string file) {
@@ -168,11 +168,11 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnTestResultReceived(Dictionary<String, Object> result) {
-			SendJsonMessage(new TestFinishedCommand(_cModel, result).Create());
+			SendJsonMessage(new TestFinishedCommand(_credentials, result).Create());
 		}
 
 		protected override void OnEventReady(SuiteEventParams parameters) {
-			SendJsonMessage(new EventCommand(_cModel, parameters).Create());
+			SendJsonMessage(new EventCommand(_credentials, parameters).Create());
 		}
 
 		protected override void OnUploadedResult(UploadResultModel result) {
@@ -189,7 +189,7 @@ namespace TeldaDor.ServicePart.Monitor {
 			} else {
 				if (!result.Success) {
 					// Addition is cast to String, so any other type there throws.
-					SendJsonMessage(new OperationFailedCommand(_cModel, "upload",
+					SendJsonMessage(new OperationFailedCommand(_credentials, "upload",
 						(String) result.Addition).Create());
 				}
 			}
@@ -197,7 +197,7 @@ namespace TeldaDor.ServicePart.Monitor {
 
 		protected override void OnDownloadedResult(DownloaderResultModel result) {
 			if (!result.Success) {
-				SendJsonMessage(new OperationFailedCommand(_cModel, "download",
+				SendJsonMessage(new OperationFailedCommand(_credentials, "download",
 					(String) result.Addition).Create());
 			}
 		}
@@ -209,7 +209,7 @@ namespace TeldaDor.ServicePart.Monitor {
 		}
 
 		protected override void OnOtherFileFailed(String reason) {
-			SendJsonMessage(new OperationFailedCommand(_cModel, "otherfile", reason).Create());
+			SendJsonMessage(new OperationFailedCommand(_credentials, "otherfile", reason).Create());
 		}
 	}
 }

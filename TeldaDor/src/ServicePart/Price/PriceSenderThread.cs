@@ -75,8 +75,8 @@ namespace TeldaDor.ServicePart.Price {
   }
 
   private bool DefaultInventoryResetAction() {
-   var resetCategory = new Interactions.WWW.PriceInventoryResetRequest();
-   var requestResult = resetCategory.Execute();
+   var inventoryResetRequest = new Interactions.WWW.PriceInventoryResetRequest();
+   var requestResult = inventoryResetRequest.Execute();
    if (requestResult.Error == 0)
     return true;
 

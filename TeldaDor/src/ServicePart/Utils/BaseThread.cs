@@ -39,14 +39,14 @@ namespace TeldaDor.ServicePart.Utils
         /// </summary>
         public void Start(bool block = false)
         {
-            using (AutoResetEvent arv = new AutoResetEvent(false))
+            using (AutoResetEvent startedEvent = new AutoResetEvent(false))
             {
                 _thread = new Thread(delegate()
                 {
                     OnThreadStart();
 
                     if (block)
-                        arv.Set();
+                        startedEvent.Set();
 
                     while (!_isStopped)
                     {
@@ -58,7 +58,7 @@ namespace TeldaDor.ServicePart.Utils
                 _thread.Start();
 
                 if (block)
-                    arv.WaitOne();
+                    startedEvent.WaitOne();
             }
         }
 

@@ -75,19 +75,19 @@ namespace TeldaDor.ServicePart.Utils
             // Kept only so Dispose can release it.
             _currentProcess = Process.GetCurrentProcess();
             string modelOperatingSystem = null;
-            string x64bit = null;
+            string osArchitecture = null;
 
             Log.Info(this, "Collecting initial system info...");
 
-            ulong device_memory = 0;
+            ulong deviceMemory = 0;
             try
             {
                 // Sums every memory module's capacity, in bytes.
                 IEnumerable<ManagementObject> collection = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory").Get().Cast<ManagementObject>();
 
-                foreach (ManagementObject mngntObj in collection)
+                foreach (ManagementObject managementObject in collection)
                 {
-                    device_memory += Convert.ToUInt64(mngntObj.Properties["Capacity"].Value);
+                    deviceMemory += Convert.ToUInt64(managementObject.Properties["Capacity"].Value);
                 }
             }
             catch (Exception ex)
@@ -97,7 +97,7 @@ namespace TeldaDor.ServicePart.Utils
 
             // Zero means the WMI query failed or reported nothing, so the total physical memory
             // from GlobalMemoryStatusEx is used instead.
-            if (device_memory == 0)
+            if (deviceMemory == 0)
             {
                 Log.Info(this, "Memory zero capacity. Extracting using GlobalMemoryStatusEx...");
                 try
@@ -106,7 +106,7 @@ namespace TeldaDor.ServicePart.Utils
                     if (Common.Unmanaged.GlobalMemoryStatusEx(status))
                     {
                         Log.Info(this, "Extracted! Size: " + status.ullTotalPhys);
-                        device_memory = status.ullTotalPhys;
+                        deviceMemory = status.ullTotalPhys;
                     }
                     else
                     {
@@ -119,8 +119,8 @@ namespace TeldaDor.ServicePart.Utils
                 }
             }
 
-            string cpu_model = null;
-            string cpu_speed = null;
+            string cpuModel = null;
+            string cpuSpeed = null;
             try
             {
                 var mos = new ManagementObjectSearcher("SELECT Name, MaxClockSpeed from Win32_Processor");
@@ -129,8 +129,8 @@ namespace TeldaDor.ServicePart.Utils
                 // First throws on an empty result. The catch then leaves the values null, and they
                 // become "N/A" below.
                 var first = col.First();
-                cpu_model = (string)first["Name"];
-                cpu_speed = Convert.ToString((uint)first["MaxClockSpeed"]);
+                cpuModel = (string)first["Name"];
+                cpuSpeed = Convert.ToString((uint)first["MaxClockSpeed"]);
             }
             catch (Exception ex)
             {
@@ -144,7 +144,7 @@ namespace TeldaDor.ServicePart.Utils
                 var col = mos.Get().Cast<ManagementObject>();
                 var first = col.First();
                 modelOperatingSystem = (string)first["Caption"];
-                x64bit = (string)first["OSArchitecture"];
+                osArchitecture = (string)first["OSArchitecture"];
             }
             catch (Exception ex)
             {
@@ -157,7 +157,7 @@ namespace TeldaDor.ServicePart.Utils
                     var os = Environment.OSVersion;
 
                     if (string.IsNullOrEmpty(modelOperatingSystem)) modelOperatingSystem = os.VersionString;
-                    if (string.IsNullOrEmpty(x64bit)) x64bit = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
+                    if (string.IsNullOrEmpty(osArchitecture)) osArchitecture = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
                 }
                 catch (Exception ex2)
                 {
@@ -167,14 +167,14 @@ namespace TeldaDor.ServicePart.Utils
 
             // Every part that could not be read shows as "N/A", so the strings below never hold
             // null.
-            if (string.IsNullOrEmpty(cpu_model)) cpu_model = NoInfo;
-            if (string.IsNullOrEmpty(cpu_speed)) cpu_speed = NoInfo;
+            if (string.IsNullOrEmpty(cpuModel)) cpuModel = NoInfo;
+            if (string.IsNullOrEmpty(cpuSpeed)) cpuSpeed = NoInfo;
             if (string.IsNullOrEmpty(modelOperatingSystem)) modelOperatingSystem = NoInfo;
-            if (string.IsNullOrEmpty(x64bit)) x64bit = NoInfo;
+            if (string.IsNullOrEmpty(osArchitecture)) osArchitecture = NoInfo;
 
-            _osVersion = modelOperatingSystem.Trim() + " (" + x64bit.Trim() + ")";
+            _osVersion = modelOperatingSystem.Trim() + " (" + osArchitecture.Trim() + ")";
             // Bytes are shown as whole megabytes. For example, 8589934592 bytes gives 8192.
-            _deviceName = cpu_model.Trim() + " (" + cpu_speed.Trim() + " MHz) " + (device_memory / 1024 / 1024) + " RAM";
+            _deviceName = cpuModel.Trim() + " (" + cpuSpeed.Trim() + " MHz) " + (deviceMemory / 1024 / 1024) + " RAM";
 
             Log.Info(this, "OS version: " + _osVersion);
             Log.Info(this, "Result device name: " + _deviceName);
@@ -328,9 +328,9 @@ namespace TeldaDor.ServicePart.Utils
         /// </summary>
         public Process FindWatcherProcess()
         {
-            Process[] processlist = Process.GetProcesses();
+            Process[] processList = Process.GetProcesses();
             int currentSessionId = Process.GetCurrentProcess().SessionId;
-            Process[] onlyCurrentSessionProcesses = processlist.Where(p => p.SessionId == currentSessionId).ToArray();
+            Process[] onlyCurrentSessionProcesses = processList.Where(p => p.SessionId == currentSessionId).ToArray();
             foreach (var process in onlyCurrentSessionProcesses)
             {
                 try

@@ -36,7 +36,7 @@ namespace TeldaDor.Common.Configuration.ScreenModes
         /// Values from the ini override the defaults set by the subclass. Matching is exact and
         /// case-sensitive, and unknown values keep the current mode. This throws if ini is null.
         /// </summary>
-        public void checkOverridesFromConfig(KeyDataCollection ini)
+        public void CheckOverridesFromConfig(KeyDataCollection ini)
         {
             if (ini.ContainsKey("plan_screen"))
             {

@@ -11,7 +11,7 @@ namespace TeldaDor.SdkManager.Mi.Models
 		public BaseExtension ExtensionInstance { get; private set; }
 		public BaseDescriptor Descriptor { get; private set; }
 		public bool IsRunning { get; private set; }
-		private readonly object StartStopLock = new object();
+		private readonly object _startStopLock = new object();
 
 		public LoadedExtensionInfo(BaseExtension extensionInstance, BaseDescriptor descriptor)
 		{
@@ -26,7 +26,7 @@ namespace TeldaDor.SdkManager.Mi.Models
 		public bool Start()
 		{
 			TeldaDor.Common.Log.Info(this, "Start of extension " + Descriptor.Id + " requested");
-			lock (StartStopLock)
+			lock (_startStopLock)
 			{
 				if (IsRunning)
 				{
@@ -42,7 +42,7 @@ namespace TeldaDor.SdkManager.Mi.Models
 		public bool Stop()
 		{
 			TeldaDor.Common.Log.Info(this, "Stop of extension " + Descriptor.Id + " requested");
-			lock (StartStopLock)
+			lock (_startStopLock)
 			{
 				if (!IsRunning)
 				{

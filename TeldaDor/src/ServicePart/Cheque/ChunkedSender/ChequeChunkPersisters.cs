@@ -262,9 +262,9 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         /// <summary>
         /// Do send cheque batch
         /// </summary>
-        /// <param name="cl">Cheque batch to send</param>
+        /// <param name="cheques">Cheque batch to send</param>
         /// <returns>True when sending successful</returns>
-        private bool SendChequeBatch(List<ExtendedGenericChequeModel> cl)
+        private bool SendChequeBatch(List<ExtendedGenericChequeModel> cheques)
         {
             //Clear failed list at midnight
             var nowDate = GetCurrentDate();
@@ -277,7 +277,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
             }
 
             // Apply delta
-            foreach (var extendedGenericChequeModel in cl)
+            foreach (var extendedGenericChequeModel in cheques)
             {
                 // DeltaWasAdded keeps the delta from being applied twice to a cheque sent again.
                 // Ts is in seconds and Delta in milliseconds: Ts 100 with Delta 2500 gives (100000
@@ -293,7 +293,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
             }
 
-            var normalizedChequeModelList = cl.FindAll(x =>
+            var normalizedChequeModelList = cheques.FindAll(x =>
             {
                 // Cheques without a normalised model are logged and left out of the request. They
                 // are still post-processed, unregistered and deleted with the chunk on success.
@@ -306,12 +306,12 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
             })
                 .Select(x => x.CoreNormalizedModel).ToList();
 
-            bool needResend = false;
+            bool sent = false;
             int tryCount = 0;
             
-            // needResend becomes true on success. Until then the batch is retried indefinitely
+            // sent becomes true on success. Until then the batch is retried indefinitely
             // unless _run is cleared.
-            while (!needResend && _run)
+            while (!sent && _run)
             {
                 // Waits and then loops, so _run is checked again between waits.
                 if (!_intervalCounter.RequestAllowed())
@@ -319,8 +319,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                     _intervalCounter.WaitIfNeed();
                     continue;
                 }
-                var l = normalizedChequeModelList;
-                foreach (var norm in l)
+                foreach (var norm in normalizedChequeModelList)
                 {
                     Log.Info(this, "Going to send cheque " + norm.Number + (!string.IsNullOrEmpty(norm.PosExtId) ? " for " + norm.PosExtId : ""));
                 }
@@ -334,7 +333,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                     if(tryCount > 1)
                         SuiteEventParams.SendEvent(SuiteEventParams.CreateDelayedChequeEvent(tryCount));
                     
-                    needResend = true;
+                    sent = true;
                     _intervalCounter.ReportRequestResult(true);
                 }
                 else
@@ -343,7 +342,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                     Log.Error(this, "Failed to execute PurchaseRegister, error: " + result.Error + ", retry in " + _intervalCounter.MsecRemain());
 
                     // Send error when needed
-                    var number = l.Count > 0 ? l[0].Number : null;
+                    var number = normalizedChequeModelList.Count > 0 ? normalizedChequeModelList[0].Number : null;
                     // The first cheque's number stands for the whole batch, giving one report per
                     // batch per day; a batch without normalised cheques has none.
                     if (IsMirilorServerError(result.Error) && !_failedChequeNumbers.Contains(number))
@@ -374,7 +373,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 
             }
 
-            return needResend;
+            return sent;
         }
 
         /// <summary>
@@ -399,10 +398,10 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         {
             long unixTimeMs = JavaSystem.CurrentTimeMillis();
             // Unix timestamp is seconds past epoch
-            DateTime kktime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            DateTime kktime2 = kktime.AddMilliseconds(unixTimeMs).ToLocalTime();
+            DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime localTime = epoch.AddMilliseconds(unixTimeMs).ToLocalTime();
             // Uses the local date, so the failed-number list resets at local midnight.
-            return kktime2.ToString(@"dd/MM/yyyy");
+            return localTime.ToString(@"dd/MM/yyyy");
         }
     }
 }

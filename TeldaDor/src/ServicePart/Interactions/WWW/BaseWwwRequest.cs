@@ -109,17 +109,17 @@ namespace TeldaDor.ServicePart.Interactions.WWW
             // The hash comes from the unsorted dictionary, while the body is sent with keys
             // sorted.
             var paramHash = GmEncryptionHelpers.CreateSignature(Parameters);
-            var ser = new List<string>();
+            var sortedKeys = new List<string>();
             foreach (var x in Parameters.Keys)
             {
-                ser.Add(x);
+                sortedKeys.Add(x);
             }
             // Sorted key order makes the serialized body deterministic for a given parameter set.
-            ser.Sort();
-            var sparam = new Dictionary<string, object>();
-            foreach (var x in ser)
+            sortedKeys.Sort();
+            var sortedParameters = new Dictionary<string, object>();
+            foreach (var x in sortedKeys)
             {
-                sparam.Add(x, Parameters[x]);
+                sortedParameters.Add(x, Parameters[x]);
             }
 
             // выставляем сигнатуру, если нужно
@@ -131,7 +131,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                 sign = GmEncryptionHelpers.ComputeSha256(reqId + _method + paramHash + Config.ServiceCredentials.PosSecretKey);
             }
 
-            var req = new JsonRpcRequest {Id = reqId, Method = _method, Param = sparam, Signature = sign};
+            var req = new JsonRpcRequest {Id = reqId, Method = _method, Param = sortedParameters, Signature = sign};
             _request = JsonConvert.SerializeObject(req);
             
             if (isPosKeySet)
@@ -153,19 +153,19 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                 isRepeat = false;
                 try
                 {
-                    var wr = (HttpWebRequest) WebRequest.Create(_uri);
-                    wr.Timeout = Constants.WwwRequestTimeoutSeconds*1000;
-                    wr.Method = "POST";
-                    wr.ContentType = "application/json";
-                    wr.ContentLength = data.Length;
-                    wr.KeepAlive = true;
-                    using (var ss = wr.GetRequestStream())
+                    var webRequest = (HttpWebRequest) WebRequest.Create(_uri);
+                    webRequest.Timeout = Constants.WwwRequestTimeoutSeconds*1000;
+                    webRequest.Method = "POST";
+                    webRequest.ContentType = "application/json";
+                    webRequest.ContentLength = data.Length;
+                    webRequest.KeepAlive = true;
+                    using (var requestStream = webRequest.GetRequestStream())
                     {
-                        ss.Write(data, 0, data.Length);
-                        ss.Close();
-                        using (var ws = (HttpWebResponse) wr.GetResponse())
+                        requestStream.Write(data, 0, data.Length);
+                        requestStream.Close();
+                        using (var webResponse = (HttpWebResponse) webRequest.GetResponse())
                         {
-                            using (var stream = ws.GetResponseStream())
+                            using (var stream = webResponse.GetResponseStream())
                             {
                                 if (stream == null)
                                 {
@@ -173,9 +173,9 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                                 }
 
                                 var reader = new StreamReader(stream);
-                                var rdata = reader.ReadToEnd();
-                                Log.Info(this, "Server response: " + rdata);
-                                response = JsonConvert.DeserializeObject<JsonRpcResponse>(rdata);
+                                var responseText = reader.ReadToEnd();
+                                Log.Info(this, "Server response: " + responseText);
+                                response = JsonConvert.DeserializeObject<JsonRpcResponse>(responseText);
                                 if (response == null)
                                 {
                                     throw new ArgumentException("decoded");
@@ -209,11 +209,11 @@ namespace TeldaDor.ServicePart.Interactions.WWW
                         {
                             // With no retries left, only HTTP 500 is reported to the error
                             // reporter; every network failure returns CodeNetwork.
-                            var reserr = (HttpWebResponse) we.Response;
-                            if (reserr != null)
+                            var errorResponse = (HttpWebResponse) we.Response;
+                            if (errorResponse != null)
                             {
                                 // internal server error oO
-                                if (reserr.StatusCode == HttpStatusCode.InternalServerError)
+                                if (errorResponse.StatusCode == HttpStatusCode.InternalServerError)
                                 {
                                     ErrorReporter.ReportException(new GmServerError500Exception(_uri, _request));
                                 }

@@ -12,31 +12,31 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         /// <summary>
         /// Инициализация объекта.
         /// </summary>
-        /// <param name="cml">массив моделей цен</param>
-        public PriceUpdateBatchRequest(List<CorePriceModel> cml)
+        /// <param name="priceModels">массив моделей цен</param>
+        public PriceUpdateBatchRequest(List<CorePriceModel> priceModels)
         {
             var prices = new List<Dictionary<string, object>>();
-            foreach (var c in cml)
+            foreach (var c in priceModels)
             {
                 // описание прайса
-                var pr = new Dictionary<string, object> { {"name", c.Name} };
+                var price = new Dictionary<string, object> { {"name", c.Name} };
                 // Missing parameters become an empty object, so every price carries a params key.
                 if (c.Params != null)
                 {
                     // параметры прайса
-                    var sprice = new Dictionary<string, object>();
+                    var priceParameters = new Dictionary<string, object>();
                     foreach (var pricePar in c.Params)
                     {
                         // A repeated parameter name throws here, before any request is sent.
-                        sprice.Add(pricePar.Name, pricePar.Value);
+                        priceParameters.Add(pricePar.Name, pricePar.Value);
                     }
-                    pr.Add("params", sprice);
+                    price.Add("params", priceParameters);
                 }
                 else
                 {
-                    pr.Add("params", new Dictionary<string, object>());
+                    price.Add("params", new Dictionary<string, object>());
                 }
-                prices.Add(pr);
+                prices.Add(price);
             }
             // Order of prices follows the input list.
             Parameters.Add("items", prices);

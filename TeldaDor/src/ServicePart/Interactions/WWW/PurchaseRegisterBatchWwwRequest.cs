@@ -9,10 +9,10 @@ namespace TeldaDor.ServicePart.Interactions.WWW
 {
     class PurchaseRegisterBatchWwwRequest : BaseWwwRequest
     {
-        public PurchaseRegisterBatchWwwRequest(List<CoreNormalizedChequeModel> cl)
+        public PurchaseRegisterBatchWwwRequest(List<CoreNormalizedChequeModel> cheques)
         {
             var purchases = new List<object>();
-            foreach (var c in cl)
+            foreach (var c in cheques)
             {
                 // The dictionary must contain a "poskey" entry, or the indexer throws.
                 var dict = c.ToDictionary();

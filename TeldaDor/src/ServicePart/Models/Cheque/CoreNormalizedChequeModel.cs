@@ -176,14 +176,14 @@ namespace TeldaDor.ServicePart.Models.Cheque
         /// captured while still zero. A receipt whose original timestamp was 0 gets it captured
         /// again on the next call.
         /// </summary>
-        public void UpdateTimestamp(long newts)
+        public void UpdateTimestamp(long newTimestamp)
         {
             if (OrigTimestamp == 0)
             {
                 OrigTimestamp = this.Timestamp;
             }
 
-            Timestamp = newts;
+            Timestamp = newTimestamp;
         }
 
         /// <summary>
@@ -304,12 +304,12 @@ namespace TeldaDor.ServicePart.Models.Cheque
 
             if (Attributes != null)
             {
-                var marks = Attributes.Select(model => new Dictionary<String, Object>
+                var attributes = Attributes.Select(model => new Dictionary<String, Object>
                 {
                     {"name", model.Name},
                     {"value", model.Value}
                 }).ToList();
-                data.Add("attributes", marks);
+                data.Add("attributes", attributes);
             }
 
             // The empty "poskey" placeholder is overwritten here via the indexer, because Add

@@ -23,7 +23,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 
         private object _id;
         protected IDictionary<string, object> Parameters;
-        private IResponseCallback _response;
+        private IResponseCallback _callback;
 
         public abstract void Execute();
 
@@ -48,8 +48,8 @@ namespace TeldaDor.ServicePart.Monitor.Responses
         {
             // Without a callback from SetResponseCallback, errors and results are silently
             // dropped.
-            if (_response != null)
-                _response.SendError(_id, code, null);
+            if (_callback != null)
+                _callback.SendError(_id, code, null);
         }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace TeldaDor.ServicePart.Monitor.Responses
         /// <param name="data">Custom additional error data. Can be null</param>
         protected void Error(int code, object data)
         {
-            if (_response != null)
-                _response.SendError(_id, code, data);
+            if (_callback != null)
+                _callback.SendError(_id, code, data);
         }
 
         /// <summary>
@@ -69,13 +69,13 @@ namespace TeldaDor.ServicePart.Monitor.Responses
         /// <param name="map">Custom result map. null interpreted as empty</param>
         protected void Success(Dictionary<string, object> map)
         {
-            if (_response != null)
-                _response.SendResult(_id, map);
+            if (_callback != null)
+                _callback.SendResult(_id, map);
         }
 
-        public void SetResponseCallback(IResponseCallback response)
+        public void SetResponseCallback(IResponseCallback callback)
         {
-            _response = response;
+            _callback = callback;
         }
 
         public object GetId()

@@ -22,8 +22,8 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 	    private const string KeyPublicKey = "publickey";
 		private const string KeyType = "type";
 	    //значения типов устройств
-		private const string PostypeService = "service";
-		private const string PostypeGui = "gui";
+		private const string PosTypeService = "service";
+		private const string PosTypeGui = "gui";
 
 		public override void Execute()
 		{
@@ -129,14 +129,14 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 				return null;
 			}
 			//не передали - считаем, что на сервис
-			model.Type = PostypeService;
+			model.Type = PosTypeService;
 			if (dict.ContainsKey(KeyType))
 			{
 				try
 				{
 					// Any other type value is ignored and the default "service" is kept; only a
 					// failure while comparing rejects the model.
-					if (dict[KeyType].Equals(PostypeService) || dict[KeyType].Equals(PostypeGui))
+					if (dict[KeyType].Equals(PosTypeService) || dict[KeyType].Equals(PosTypeGui))
 						model.Type = (string)dict[KeyType];
 				}
 				catch (Exception ex)
@@ -160,7 +160,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		    // A missing secret or key is still written as null, so it overwrites the stored value.
 		    creds.PosPublicKey = model.PosPublicKey;
 			creds.Save();
-			Log.Info("ReconfigureResponse", "Saved posid " + model.PosId + " for " + (model.IsService ? PostypeService : PostypeGui));
+			Log.Info("ReconfigureResponse", "Saved posid " + model.PosId + " for " + (model.IsService ? PosTypeService : PosTypeGui));
 		}
 
 		//запрос credentials их облака
@@ -209,7 +209,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 					PosId = parsed.KkmPosId,
 					PosSecret = parsed.KkmPosSecret,
 					PosPublicKey = parsed.KkmPublicKey,
-					Type = PostypeService
+					Type = PosTypeService
 				});
 				shouldRestart = true;
 			}
@@ -220,7 +220,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 					PosId = parsed.KioskPosId,
 					PosSecret = parsed.KioskPosSecret,
 					PosPublicKey = parsed.KioskPublicKey,
-					Type = PostypeGui
+					Type = PosTypeGui
 				});
 				shouldRestart = true;
 			}
@@ -250,7 +250,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 			{
 				get
 				{
-					return PostypeService.Equals(Type);
+					return PosTypeService.Equals(Type);
 				}
 			}
 		}

@@ -34,13 +34,13 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		    {
                 // The test runs in the background; Success only means it was started, and the
                 // results arrive later through SendTestResults.
-                var thread = new Thread(() => executeTest(test, testType));
+                var thread = new Thread(() => ExecuteTest(test, testType));
                 thread.Start();
                 Success(new Dictionary<string, object> { { "teststarted", true } });
 		    }
         }
 
-        private void executeTest(BaseTest test, string type)
+        private void ExecuteTest(BaseTest test, string type)
         {
             var fields = new Dictionary<string, object>()
             {

@@ -16,11 +16,11 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		{
 			var dir = AppPaths.AppDirectory;
 			const string script = "update.vbs";
-			var script_full = Path.Combine(dir, script);
+			var scriptFullPath = Path.Combine(dir, script);
 			//если есть скрипт, то запускаем его
-			if (File.Exists(script_full))
+			if (File.Exists(scriptFullPath))
 			{
-				var cmd = "cscript \"" + script_full + "\"";
+				var cmd = "cscript \"" + scriptFullPath + "\"";
 				SystemOperations.Instance.ExecuteCmd(cmd);
 				Success(new Dictionary<string, object> { { "result", "script" }});
 			}

@@ -37,12 +37,12 @@ namespace TeldaDor.ServicePart.Monitor.StackTracer
 			set { _message = value; }
 		}
 
-		private StackTraceMessage[] _stackTraceMessage;
+		private StackTraceMessage[] _stackTrace;
 
 		public StackTraceMessage[] StackTrace
 		{
-			get { return _stackTraceMessage; }
-			set { _stackTraceMessage = value; }
+			get { return _stackTrace; }
+			set { _stackTrace = value; }
 		}
 
         /// <summary>

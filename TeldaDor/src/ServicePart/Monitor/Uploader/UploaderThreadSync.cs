@@ -34,7 +34,7 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
     }
    }
 
-   private readonly int Upload_Retry_Count = 3;
+   private readonly int UploadRetryCount = 3;
 
    private readonly LinkedList<UploadFileModel> _files =
     new LinkedList<UploadFileModel>();
@@ -108,7 +108,7 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
 
     _currentUploadFile = file;
     var failReasons = new List<string>();
-    while (_currentRetry < Upload_Retry_Count) {
+    while (_currentRetry < UploadRetryCount) {
      bool success;
      try {
       UploadFile(file);
@@ -120,7 +120,7 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
 
      if (!success) {
       _currentRetry++;
-      if (_currentRetry == Upload_Retry_Count) {
+      if (_currentRetry == UploadRetryCount) {
        MonitoringManager.CurrentMonitoring.ReportUploadedResult(new UploadResultModel(false, _currentUploadFile,
         "3 upload attempts failed: " + string.Join(",", failReasons)));
        if (_currentUploadFile != null && _currentUploadFile.IsDelete)
@@ -175,34 +175,34 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
    OtherFile
   }
 
-  private readonly UploadType _fType;
+  private readonly UploadType _type;
 
   public string Path { get; private set; }
 
   public bool IsDelete { get; private set; }
 
   public bool IsEventLog {
-   get { return _fType == UploadType.JsEventLog; }
+   get { return _type == UploadType.JsEventLog; }
   }
 
   public UploadFileModel(string path, UploadType type, bool isDelete) {
    Path = path;
-   _fType = type;
+   _type = type;
    IsDelete = isDelete;
   }
 
   public string GetUploadType() {
-   if (_fType == UploadType.Cheque)
+   if (_type == UploadType.Cheque)
     return "cheque";
-   if (_fType == UploadType.Log)
+   if (_type == UploadType.Log)
     return "logs";
-   if (_fType == UploadType.Photo)
+   if (_type == UploadType.Photo)
     return "photos";
-   if (_fType == UploadType.JsEventLog)
+   if (_type == UploadType.JsEventLog)
     return "jseventlog";
-   if (_fType == UploadType.Store)
+   if (_type == UploadType.Store)
     return "store";
-   if (_fType == UploadType.OtherFile)
+   if (_type == UploadType.OtherFile)
     return "otherfile";
    return "cheque";
   }

@@ -78,7 +78,7 @@ namespace TeldaDor.ServicePart.Utils.Tests
             string url = "https://" + ApiHost;
             try
             {
-                testConnection(url);
+                TestConnection(url);
                 return new TestOperation("ConnectHttps", null, null);
             }
             catch (Exception e)
@@ -92,7 +92,7 @@ namespace TeldaDor.ServicePart.Utils.Tests
             string url = "http://" + ApiHost;
             try
             {
-                testConnection(url);
+                TestConnection(url);
                 return new TestOperation("ConnectHttp", null, null);
             }
             catch (Exception e)
@@ -106,7 +106,7 @@ namespace TeldaDor.ServicePart.Utils.Tests
         /// a non-success HTTP status, or a null stream. Callers turn the exception message into the
         /// error.
         /// </summary>
-        private void testConnection(string url)
+        private void TestConnection(string url)
         {
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             // The timeout is converted from seconds to milliseconds, e.g. 30 becomes 30000.
@@ -114,12 +114,12 @@ namespace TeldaDor.ServicePart.Utils.Tests
             request.Method = "GET";
             request.KeepAlive = true;
             HttpWebResponse response = (HttpWebResponse) request.GetResponse();
-            var webstream = response.GetResponseStream();
-            if (webstream == null)
+            var webStream = response.GetResponseStream();
+            if (webStream == null)
             {
                 throw new ArgumentException("stream");
             }
-            var responseReader = new System.IO.StreamReader(webstream);
+            var responseReader = new System.IO.StreamReader(webStream);
             // Reads the whole body, so the check covers the full transfer, not only the response
             // headers.
             responseReader.ReadToEnd();

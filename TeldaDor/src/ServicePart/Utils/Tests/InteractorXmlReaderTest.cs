@@ -44,14 +44,14 @@ namespace TeldaDor.ServicePart.Utils.Tests
                     // Late binding through dynamic resolves member names and argument types at
                     // runtime. A mismatch with the installed interface therefore surfaces as an
                     // exception caught below.
-                    dynamic result = Activator.CreateInstance(chequeType);
-                    result.ChequeOpen(TEST_CHEQUEAMOUNT, TEST_CHEQUECURRENCY, TEST_CHEQUEDISCOUNT, TEST_CASHIERNAME,
+                    dynamic chequeApi = Activator.CreateInstance(chequeType);
+                    chequeApi.ChequeOpen(TEST_CHEQUEAMOUNT, TEST_CHEQUECURRENCY, TEST_CHEQUEDISCOUNT, TEST_CASHIERNAME,
                         TEST_PAYMENT);
-                    result.ChequeAddItem(TEST_ITEMNAME, TEST_ITEMCOUNT, TEST_ITEMTOTAL, TEST_ITEMDISCOUNT,
+                    chequeApi.ChequeAddItem(TEST_ITEMNAME, TEST_ITEMCOUNT, TEST_ITEMTOTAL, TEST_ITEMDISCOUNT,
                         TEST_ITEMCATEGORY, TEST_ITEMCASHIER);
                     // Only zero from ChequeClose counts as success. Any other value is put into
                     // the error message.
-                    ushort closeResult = result.ChequeClose();
+                    ushort closeResult = chequeApi.ChequeClose();
                     if (closeResult == 0)
                     {
                         return new TestOperation("test", null, new Dictionary<string, object>());

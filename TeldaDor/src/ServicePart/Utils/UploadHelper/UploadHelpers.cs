@@ -20,8 +20,8 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
         {
             var response = (HttpWebResponse)Upload((HttpWebRequest)WebRequest.Create(url), files, form);
             using (var responseStream = response.GetResponseStream())
-            using (var stream = new StreamReader(responseStream))
-                return stream.ReadToEnd();
+            using (var reader = new StreamReader(responseStream))
+                return reader.ReadToEnd();
         }
 
         private static HttpWebResponse Upload(HttpWebRequest req,
@@ -76,7 +76,7 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
 
                 long contentLength = 0;
 
-                byte[] _footer = Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
+                byte[] footer = Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
                 req.Method = "POST";
 
                 // This must run for every part before writing, because it builds the Header bytes
@@ -85,7 +85,7 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
                     contentLength += part.GenerateHeaderFooterData(boundary);
 
                 // The footer adds the boundary length plus 6 bytes for "--", "--" and CRLF.
-                req.ContentLength = contentLength + _footer.Length;
+                req.ContentLength = contentLength + footer.Length;
 
 
                 byte[] buffer = new byte[8192];
@@ -109,7 +109,7 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
                     }
 
                     // Write the footer boundary.
-                    reqStream.Write(_footer, 0, _footer.Length);
+                    reqStream.Write(footer, 0, footer.Length);
                 }
 
                 return (HttpWebResponse)req.GetResponse();
@@ -245,18 +245,18 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
                 {
                     Data.Close();
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    Log.Error(this, "UploadFile dispose exception (close) : " + ex1);
+                    Log.Error(this, "UploadFile dispose exception (close) : " + ex);
                 }
 
                 try
                 {
                     Data.Dispose();
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    Log.Error(this, "UploadFile dispose exception (dispose) : " + ex1);
+                    Log.Error(this, "UploadFile dispose exception (dispose) : " + ex);
                 }
             }
         }

@@ -34,15 +34,15 @@ namespace TeldaDor.ServicePart.Utils.Tests.Base
                     err = new List<Dictionary<string, object>>();
                     foreach (var e in o.Errors) 
                     {
-                        var ee = new Dictionary<string, object>() 
+                        var errorEntry = new Dictionary<string, object>() 
                         {
                             { "desc", e.Description }
                         };
 
                         if (e.Info != null)
-                            ee.Add("info", e.Info);
+                            errorEntry.Add("info", e.Info);
 
-                        err.Add(ee);
+                        err.Add(errorEntry);
                     }
                 }
 

@@ -214,8 +214,7 @@ namespace TeldaDor.Common
         private static string GetClassName(object clazz)
         {
             string name = clazz as string;
-            string finalName = name ?? clazz.GetType().Name;
-            return finalName;
+            return name ?? clazz.GetType().Name;
         }
 
         private static Logger GetLogger(object clazz)

@@ -47,7 +47,7 @@ namespace TeldaDor.SdkManager
                 }
                 catch (Exception e)
                 {
-                    Common.Log.Error(nameof(PluginLoader), "Failed to load plugin from " + file + ", reason: " + e.Message);
+                    Log.Error(nameof(PluginLoader), "Failed to load plugin from " + file + ", reason: " + e.Message);
                 }
             }
 
@@ -84,22 +84,20 @@ namespace TeldaDor.SdkManager
                             continue;
                         }
 
-                        var plugin = pluginData.Plugin;
-
-                        result.Add(new PluginInfo(fileAssemblies.File, plugin, pluginData.Logger));
+                        result.Add(new PluginInfo(fileAssemblies.File, pluginData.Plugin, pluginData.Logger));
                     }
                 }
                 catch (Exception e)
                 {
-                    Common.Log.Error(nameof(PluginLoader), "Failed to create plugin instance from " + fileAssemblies.File + ", reason: " + e.Message);
+                    Log.Error(nameof(PluginLoader), "Failed to create plugin instance from " + fileAssemblies.File + ", reason: " + e.Message);
                     var reflectionEx = e as ReflectionTypeLoadException;
                     if (reflectionEx != null)
                     {
                         foreach (var loaderException in reflectionEx.LoaderExceptions)
                         {
-                            Common.Log.Error(nameof(PluginLoader), "LoaderException:" + loaderException.Message);
+                            Log.Error(nameof(PluginLoader), "LoaderException:" + loaderException.Message);
                             if (loaderException.InnerException != null)
-                                Common.Log.Error(nameof(PluginLoader), "LoaderInnerException:" + loaderException.InnerException.Message);
+                                Log.Error(nameof(PluginLoader), "LoaderInnerException:" + loaderException.InnerException.Message);
                         }
                     }
                 }
@@ -160,7 +158,7 @@ namespace TeldaDor.SdkManager
 
         private static void domain_FirstChanceException(object sender, System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs e)
         {
-            Common.Log.Fatal(nameof(PluginLoader), "First change exception: " + sender);
+            Log.Fatal(nameof(PluginLoader), "First change exception: " + sender);
         }
 
         private static void domain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

@@ -106,8 +106,7 @@ namespace TeldaDor.SdkManager
 			if (_monitoringCommands.ContainsKey(method))
 			{
 				// Null both for an unknown command and when the command could not be created.
-				BaseMonitorResponse mc = _monitoringCommands[method].CreateCommandSafe(id, outMap);
-				return mc;
+				return _monitoringCommands[method].CreateCommandSafe(id, outMap);
 			}
 
 			return null;

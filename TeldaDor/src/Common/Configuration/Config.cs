@@ -82,7 +82,7 @@ namespace TeldaDor.Common.Configuration
             if (accessControlList == null)
                 return false;
             var accessRules = accessControlList.GetAccessRules(true, true,
-                                        typeof(System.Security.Principal.SecurityIdentifier));
+                                        typeof(SecurityIdentifier));
             if (accessRules == null)
                 return false;
 

@@ -200,7 +200,7 @@ namespace TeldaDor.Common.Configuration
             // Consider server timestamp if available
             if (PosProfile != null) timestamp += PosProfile.Delta;
 
-            var localDateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(timestamp).ToLocalTime();
+            var localDateTime = JavaSystem.Jan1St1970.AddMilliseconds(timestamp).ToLocalTime();
             return localDateTime.ToString("dd/MM/yyyy");
         }
 
@@ -328,7 +328,7 @@ namespace TeldaDor.Common.Configuration
             }
 
             _iniFile["cdata"]["o_cheques_count"] = Convert.ToString(_oChequesCount);
-            _iniFile["cdata"]["o_cheques_date"] = Convert.ToString(_oChequesDate);
+            _iniFile["cdata"]["o_cheques_date"] = _oChequesDate;
             _iniFile["cdata"]["iconPositionX"] = Convert.ToString(_iconPosX);
             _iniFile["cdata"]["iconPositionY"] = Convert.ToString(_iconPosY);
 

@@ -27,7 +27,7 @@ namespace TeldaDor.Gui.Modes
             if (overrides.IsChequeSilent.IsSet)
             {
                 _isChequeSilent = overrides.IsChequeSilent.Value;
-                Common.Log.Info(this, "Override silentcheque: " + _isChequeSilent);
+                Log.Info(this, "Override silentcheque: " + _isChequeSilent);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace TeldaDor.SdkManager.Implementations
 					_watchPath = Path.Combine(AppPaths.DataDirInUserProfile, "Exchange");
 					// A set KKM data path replaces the default Exchange folder in the user
 					// profile.
-					if (!String.IsNullOrEmpty(TeldaDor.Common.Configuration.Config.KkmData.Path)) {
+					if (!String.IsNullOrEmpty(Config.KkmData.Path)) {
 						_watchPath= Config.KkmData.Path; 
 					}
 				}

@@ -29,12 +29,12 @@ namespace TeldaDor.SdkManager.Implementations
 			// two instances made with the same name share one file.
 			fileTarget.FileName = Path.Combine(AppPaths.LogDirectory, "plugin-" + name + ".log");
 			fileTarget.Layout = layout;
-			fileTarget.ArchiveFileName = Path.Combine(Common.Log.ArchiveDirectory, "plugin-" + name + ".${date:format=yyyy-MM-dd}.log");
+			fileTarget.ArchiveFileName = Path.Combine(Log.ArchiveDirectory, "plugin-" + name + ".${date:format=yyyy-MM-dd}.log");
 			// Archives roll once a day, with at most Common.Log.ArchiveFiles old files kept; older
 			// ones are deleted.
 			fileTarget.ArchiveEvery = FileArchivePeriod.Day;
 			fileTarget.ArchiveNumbering = ArchiveNumberingMode.Rolling;
-			fileTarget.MaxArchiveFiles = Common.Log.ArchiveFiles;
+			fileTarget.MaxArchiveFiles = Log.ArchiveFiles;
 
 			// The console copy is added only under a debugger, so a service running normally
 			// writes only to the file.
@@ -44,8 +44,7 @@ namespace TeldaDor.SdkManager.Implementations
 				nlogConfig.AddTarget("debug", consoleTarget);
 
 				consoleTarget.Layout = layout;
-				LoggingRule rule1 = new LoggingRule("*", LogLevel.Debug, consoleTarget);
-				nlogConfig.LoggingRules.Add(rule1);
+				nlogConfig.LoggingRules.Add(new LoggingRule("*", LogLevel.Debug, consoleTarget));
 			}
 
 			// Debug is the lowest level written, so Trace messages are dropped and every other
@@ -62,8 +61,7 @@ namespace TeldaDor.SdkManager.Implementations
 		static string GetClassName(object clazz)
 		{
 			string nameFromStringParam = clazz as string;
-			string result = nameFromStringParam ?? clazz.GetType().Name;
-			return result;
+			return nameFromStringParam ?? clazz.GetType().Name;
 		}
 
 		private Logger GetLogger(object clazz)

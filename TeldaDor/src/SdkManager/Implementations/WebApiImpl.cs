@@ -27,8 +27,7 @@ namespace TeldaDor.SdkManager.Implementations
             {
                 plist.Add(new CorePriceParameterModel(parameter.Key, parameter.Value));
             }
-            var pm = new CorePriceModel(name, plist);
-            PriceSenderThread.Instance.AddPrice(pm);
+            PriceSenderThread.Instance.AddPrice(new CorePriceModel(name, plist));
         }
     }
 }

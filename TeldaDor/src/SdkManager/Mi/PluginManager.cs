@@ -93,9 +93,7 @@ namespace TeldaDor.SdkManager.Mi
                         
                         if (migratedJson != null)
                         {
-                            string json  = migratedJson;
-                            var doc      = BsonMapper.Global.ToObject(descriptor.GetType(), JsonSerializer.Deserialize(json).AsDocument);
-                            migratedDescriptor = (BaseDescriptor)doc;
+                            migratedDescriptor = (BaseDescriptor)BsonMapper.Global.ToObject(descriptor.GetType(), JsonSerializer.Deserialize(migratedJson).AsDocument);
                             ddao.Update(migratedDescriptor);
                             
                             Log.Info(this, "Descriptor " + migratedDescriptor.Id + " has been migrated successefully");

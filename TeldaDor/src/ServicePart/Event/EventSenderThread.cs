@@ -172,7 +172,7 @@ namespace TeldaDor.ServicePart.Event
             var res = req.Execute();
             // Any nonzero Error, including network and parse codes, counts as a failed send and
             // triggers a retry.
-            if (res.Error == 0)
+            if (res.Error == Interactions.WWW.WwwRequestErrorType.OK)
                 return true;
             return false;
         }
@@ -181,7 +181,7 @@ namespace TeldaDor.ServicePart.Event
         {
             var req = new Interactions.WWW.KpiSetValuesRequest(kpiValues);
             var res = req.Execute();
-            if (res.Error == 0)
+            if (res.Error == Interactions.WWW.WwwRequestErrorType.OK)
                 return true;
             return false;
         }

@@ -68,7 +68,7 @@ namespace TeldaDor.ServicePart.Price {
   private bool DefaultResetAction() {
    var resetCategory = new Interactions.WWW.PriceCategoryResetRequest();
    var requestResult = resetCategory.Execute();
-   if (requestResult.Error == 0)
+   if (requestResult.Error == Interactions.WWW.WwwRequestErrorType.OK)
     return true;
 
    return false;
@@ -77,7 +77,7 @@ namespace TeldaDor.ServicePart.Price {
   private bool DefaultInventoryResetAction() {
    var inventoryResetRequest = new Interactions.WWW.PriceInventoryResetRequest();
    var requestResult = inventoryResetRequest.Execute();
-   if (requestResult.Error == 0)
+   if (requestResult.Error == Interactions.WWW.WwwRequestErrorType.OK)
     return true;
 
    return false;
@@ -86,15 +86,14 @@ namespace TeldaDor.ServicePart.Price {
   private bool DefaultSendAction(List<CorePriceModel> priceList) {
    var priceRequest = new Interactions.WWW.PriceUpdateBatchRequest(priceList);
    var requestResult = priceRequest.Execute();
-   if (requestResult.Error == 0)
+   if (requestResult.Error == Interactions.WWW.WwwRequestErrorType.OK)
     return true;
 
    return false;
   }
 
   public void AddPrice(CorePriceModel price) {
-   var rec = new Record(PriceRecordType, FormatUtils.SerializeProtobuf(price));
-   _queue.Write(rec);
+   _queue.Write(new Record(PriceRecordType, FormatUtils.SerializeProtobuf(price)));
   }
 
   public void ResetPrices() {

@@ -102,7 +102,7 @@ namespace TeldaDor.ServicePart.Utils
                 Log.Info(this, "Memory zero capacity. Extracting using GlobalMemoryStatusEx...");
                 try
                 {
-                    var status = new TeldaDor.Common.Unmanaged.MEMORYSTATUSEX();
+                    var status = new Common.Unmanaged.MEMORYSTATUSEX();
                     if (Common.Unmanaged.GlobalMemoryStatusEx(status))
                     {
                         Log.Info(this, "Extracted! Size: " + status.ullTotalPhys);
@@ -283,7 +283,7 @@ namespace TeldaDor.ServicePart.Utils
             {
                 IntPtr tokenHandle;
                 if (!Common.Unmanaged.OpenProcessToken(
-                    System.Diagnostics.Process.GetCurrentProcess().Handle,
+                    Process.GetCurrentProcess().Handle,
                     TOKEN_READ,
                     out tokenHandle))
                 {

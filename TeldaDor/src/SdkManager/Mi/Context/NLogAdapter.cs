@@ -39,19 +39,17 @@ namespace TeldaDor.SdkManager.Mi.Context
             logFile.MaxArchiveFiles = TeldaDor.Common.Log.ArchiveFiles;
 
             // Console output is added only when a debugger is attached.
-            if (System.Diagnostics.Debugger.IsAttached)
+            if (Debugger.IsAttached)
             {
                 var logConsole = new ConsoleTarget();
                 config.AddTarget("debug", logConsole);
                 logConsole.Layout = "${longdate} [${logger}] ${message}";
-                var rule2 = new LoggingRule("*", LogLevel.Debug, logConsole);
-                config.LoggingRules.Add(rule2);    
+                config.LoggingRules.Add(new LoggingRule("*", LogLevel.Debug, logConsole));
             }
                 
 
 
-            var rule1 = new LoggingRule("*", LogLevel.Debug, logFile);
-            config.LoggingRules.Add(rule1);
+            config.LoggingRules.Add(new LoggingRule("*", LogLevel.Debug, logFile));
 
             _factory = new LogFactory(config);
         }
@@ -60,9 +58,7 @@ namespace TeldaDor.SdkManager.Mi.Context
         {
             // A string argument is used as the logger name itself; any other object uses its type
             // name. A null argument would throw here.
-            string tag = (clazz as string) ?? clazz.GetType().Name;
-
-            return tag;
+            return (clazz as string) ?? clazz.GetType().Name;
         }
 
         private Logger GetLogger(object clazz)

@@ -326,7 +326,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
                 var request = new PurchaseRegisterBatchWwwRequest(normalizedChequeModelList);
                 var result = request.Execute();
 
-                if (result.Error == 0)
+                if (result.Error == WwwRequestErrorType.OK)
                 {
                     // Send stat event
 
@@ -398,7 +398,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
         {
             long unixTimeMs = JavaSystem.CurrentTimeMillis();
             // Unix timestamp is seconds past epoch
-            DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epoch = JavaSystem.Jan1St1970;
             DateTime localTime = epoch.AddMilliseconds(unixTimeMs).ToLocalTime();
             // Uses the local date, so the failed-number list resets at local midnight.
             return localTime.ToString(@"dd/MM/yyyy");

@@ -74,8 +74,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 				{
 					for(int i = 0; i < _sendWorkersNo; i++)
 					{
-						ChequeChunkSendWorker w = new ChequeChunkSendWorker(_outputChunksQueue, _sendAfterFailDelay);
-						_workersList.Add(w);
+						_workersList.Add(new ChequeChunkSendWorker(_outputChunksQueue, _sendAfterFailDelay));
 					}
 				}
 			}

@@ -61,7 +61,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         protected override SyncRequestResult ProcessResponse(JsonRpcResponse response)
         {
             // Success carries no parsed data; callers that need details read Response.
-            return new SyncRequestResult(0, null, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, null, response);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
             // Marking Loaded is what lets the event sender begin draining its queue once the
             // profile is stored.
             r.State = PosProfileResponseModel.ProfileState.Loaded;
-            return new SyncRequestResult(0, r, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, r, response);
         }
     }
 }

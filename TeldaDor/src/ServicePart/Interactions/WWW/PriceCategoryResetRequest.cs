@@ -36,7 +36,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         protected override SyncRequestResult ProcessResponse(JsonRpcResponse response)
         {
             // No data is returned; success is judged by Error being 0.
-            return new SyncRequestResult(0, null, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, null, response);
         }
     }
 }

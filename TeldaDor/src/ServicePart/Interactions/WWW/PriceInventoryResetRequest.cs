@@ -34,7 +34,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         protected override SyncRequestResult ProcessResponse(JsonRpcResponse response)
         {
             // Success yields no Data; the raw reply stays in Response.
-            return new SyncRequestResult(0, null, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, null, response);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         protected override SyncRequestResult ProcessResponse(JsonRpcResponse response)
         {
             // Per-receipt results are not parsed here.
-            return new SyncRequestResult(0, null, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, null, response);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace TeldaDor.ServicePart.Interactions.WWW
         protected override SyncRequestResult ProcessResponse(JsonRpcResponse response)
         {
             // Error 0 here lets the event sender commit the queued event.
-            return new SyncRequestResult(0, null, response);
+            return new SyncRequestResult(WwwRequestErrorType.OK, null, response);
         }
     }
 }

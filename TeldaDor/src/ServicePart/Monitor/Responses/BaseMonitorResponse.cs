@@ -135,9 +135,8 @@ namespace TeldaDor.ServicePart.Monitor.Responses
             {
                 try
                 {
-                    var packet = new PacketModel(credentials, 
-                            MessageHelpers.EncryptMessage(credentials, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(response))));
-                    return packet.Create();
+                    return new PacketModel(credentials, 
+                            MessageHelpers.EncryptMessage(credentials, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(response)))).Create();
                 }
                 catch (Exception)
                 {

@@ -46,8 +46,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 		    var success = Parameters.ContainsKey("list") ? ProcessMultiCommand(Parameters["list"]) : ProcessSingleCommand(Parameters);
 		    if (success)
 		    {
-                var fields = new Dictionary<string, object> { { "reconfigure", "ok" } };
-                Success(fields);
+                Success(new Dictionary<string, object> { { "reconfigure", "ok" } });
                 // The restart happens only after every model has been saved and success has been
                 // reported.
                 Restarter.RestartApp("Reconfigure");
@@ -90,8 +89,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 			}
 			foreach (var model in models)
 			{
-				var singleConfigModel = model;
-				ConfigureModel(singleConfigModel);
+				ConfigureModel(model);
 			}
 			return true;
 		}
@@ -226,8 +224,7 @@ namespace TeldaDor.ServicePart.Monitor.Responses
 			}
 			if (shouldRestart)
 			{
-				var fields = new Dictionary<string, object> { { "reconfigure", "ok" } };
-				Success(fields);
+				Success(new Dictionary<string, object> { { "reconfigure", "ok" } });
 				Restarter.RestartApp("Reconfigure");
 			}
 			else

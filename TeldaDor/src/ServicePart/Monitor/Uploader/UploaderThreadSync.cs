@@ -83,7 +83,7 @@ namespace TeldaDor.ServicePart.Monitor.Uploader {
     }
 
     try {
-     var message = HttpUploadHelper.Upload(
+     HttpUploadHelper.Upload(
       uploadUrl,
       uploadFiles,
       addition);

@@ -19,14 +19,13 @@ namespace TeldaDor.ServicePart.Utils.Tests
         {
             // Ping by address, then DNS lookup, then HTTPS, then HTTP. Because each result stands
             // alone, routing, name resolution and protocol failures show up separately.
-            List<TestOperation> operations = new List<TestOperation>
+            return new List<TestOperation>
             {
                 PingAPIIP(),
                 ResolveAPI(),
                 ConnectHttps(),
                 ConnectHttp()
             };
-            return operations;
         }
 
         /// <summary>

@@ -25,11 +25,10 @@ namespace TeldaDor.ServicePart.Utils.Tests
         private static string TEST_ITEMCASHIER = "cashier";
         protected override List<TestOperation> Process()
         {
-            List<TestOperation> operations = new List<TestOperation>
+            return new List<TestOperation>
             {
                 CheckCall()
             };
-            return operations;
         }
 
         private TestOperation CheckCall()

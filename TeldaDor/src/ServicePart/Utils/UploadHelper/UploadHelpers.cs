@@ -18,7 +18,7 @@ namespace TeldaDor.ServicePart.Utils.UploadHelper
         public static string Upload(string url,
             UploadFile[] files, NameValueCollection form)
         {
-            var response = (HttpWebResponse)Upload((HttpWebRequest)WebRequest.Create(url), files, form);
+            var response = Upload((HttpWebRequest)WebRequest.Create(url), files, form);
             using (var responseStream = response.GetResponseStream())
             using (var reader = new StreamReader(responseStream))
                 return reader.ReadToEnd();

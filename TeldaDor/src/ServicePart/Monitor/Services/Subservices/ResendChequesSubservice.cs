@@ -91,13 +91,12 @@ namespace TeldaDor.ServicePart.Monitor.Services.Subservices
             // the stream is rewound to the start before reading.
             using (Stream stream = new MemoryStream())
             {
-                byte[] data = System.Text.Encoding.UTF8.GetBytes(objectData);
+                byte[] data = Encoding.UTF8.GetBytes(objectData);
                 stream.Write(data, 0, data.Length);
                 stream.Position = 0;
                 DataContractSerializer ds = new DataContractSerializer(typeof(CoreNormalizedChequeModel));
                 // With "as", a mismatched root type would give null instead of throwing.
-                var req = ds.ReadObject(stream) as CoreNormalizedChequeModel;
-                return req;
+                return ds.ReadObject(stream) as CoreNormalizedChequeModel;
             }
         }
 
@@ -110,12 +109,11 @@ namespace TeldaDor.ServicePart.Monitor.Services.Subservices
         {
             using (Stream stream = new MemoryStream())
             {
-                byte[] data = System.Text.Encoding.UTF8.GetBytes(objectData);
+                byte[] data = Encoding.UTF8.GetBytes(objectData);
                 stream.Write(data, 0, data.Length);
                 stream.Position = 0;
                 DataContractSerializer ds = new DataContractSerializer(typeof(ExtendedGenericChequeModel));
-                var req = ds.ReadObject(stream) as ExtendedGenericChequeModel;
-                return req;
+                return ds.ReadObject(stream) as ExtendedGenericChequeModel;
             }
         }
 

@@ -14,7 +14,7 @@ namespace TeldaDor.ServicePart.Utils.Security.AesBouncyCastleStrip
 	    /// <param name="forEncryption">If true the cipher is initialised for encryption, if false for decryption.</param>
 	    /// <param name="parameters">The key and other data required by the cipher.</param>
 	    /// <exception cref="ArgumentException">If the parameters argument is inappropriate.</exception>
-	    void Init(bool forEncryption, TeldaDor.ServicePart.Utils.Security.AesBouncyCastleStrip.ICipherParameters parameters);
+	    void Init(bool forEncryption, ICipherParameters parameters);
 	
 	    /// <returns>The block size for this cipher, in bytes.</returns>
 	    int GetBlockSize();

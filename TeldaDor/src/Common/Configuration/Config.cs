@@ -322,7 +322,7 @@ namespace TeldaDor.Common.Configuration
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        private static void IsConfigFileValid(string file)
+        private static void ValidateConfigFile(string file)
         {
             if (!File.Exists(file))
                 throw new FileNotFoundException("File not found");            
@@ -349,7 +349,7 @@ namespace TeldaDor.Common.Configuration
             {
                 // A missing, empty or unparsable file throws here and the old backup is left
                 // untouched.
-                IsConfigFileValid(_file);
+                ValidateConfigFile(_file);
 
                 // File.Copy without overwrite fails when the target exists, hence the delete
                 // first.

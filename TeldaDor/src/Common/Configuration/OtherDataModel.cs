@@ -78,7 +78,7 @@ namespace TeldaDor.Common.Configuration
             {
                 // If the first read fails, the backup is copied over the original and the file is
                 // read again below.
-                CheckForBackup();
+                RestoreFromBackup();
             }
 
             try
@@ -345,7 +345,7 @@ namespace TeldaDor.Common.Configuration
             return true;
         }
 
-        private void CheckForBackup()
+        private void RestoreFromBackup()
         {
             Log.Info(this, "Original file seems damaged, restroring from backup");
             if (!File.Exists(_backupFilePath))

@@ -118,7 +118,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
 		public void Add(ExtendedGenericChequeModel cheque)
 		{
 			_inputChequesQueue.Add(cheque);
-            // Registered before it is written to a chunk, so IsSended reports true from the moment
+            // Registered before it is written to a chunk, so IsQueued reports true from the moment
             // of queueing.
             ChunkQueueContentMaintainer.RegisterCheque(cheque);
 		}
@@ -189,7 +189,7 @@ namespace TeldaDor.ServicePart.Cheque.ChunkedSender
             Log.Info(this, "chunkedSenderThread is stoped");
 		}
 
-		public bool IsSended(CoreNormalizedChequeModel cheque)
+		public bool IsQueued(CoreNormalizedChequeModel cheque)
 		{
 			return ChunkQueueContentMaintainer.IsInQueue(cheque);
 		}

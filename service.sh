@@ -5,7 +5,7 @@
 #   ./service.sh descriptor NAME STORE_ID   put an extension descriptor into data/descriptor.ldb (service stopped)
 set -e
 cd "$(dirname "$0")"
-EXE_DIR=$PWD/002_VelsaRoService/bin/Debug/net48
+EXE_DIR=$PWD/VelsaRoService/bin/Debug/net48
 LOCK=$EXE_DIR/velsaro.lock
 case "$1" in
   start)

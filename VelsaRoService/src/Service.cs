@@ -43,7 +43,7 @@ namespace VelsaRoService
             {
                 // The Local\ prefix limits the lookup to the current session's namespace.
                 string mutexName = "Local\\SuiteUpdateDownloading";
-                System.Threading.Mutex.OpenExisting(mutexName);
+                Mutex.OpenExisting(mutexName);
             }
             catch (WaitHandleCannotBeOpenedException)
             {
@@ -98,9 +98,7 @@ namespace VelsaRoService
     {
         static void Main()
         {
-            ServiceBase[] ServicesToRun;
-            ServicesToRun = new ServiceBase[] { new VelsaRoService() };
-            ServiceBase.Run(ServicesToRun);
+            ServiceBase.Run(new ServiceBase[] { new VelsaRoService() });
             // Run returns once the service has stopped; threads that nothing stops (profile
             // updater, cheque saver) must not keep the process alive.
             Environment.Exit(0);

@@ -12,11 +12,11 @@ namespace LogQueueLib
 
         static LogFacade()
         {
-            GetLogger = extensionType =>
+            GetLogger = owner =>
             {
                 // A null argument yields the tag "null" instead of throwing.
-                extensionType = extensionType ?? "null";
-                string name = extensionType is string ? (string) extensionType : extensionType.GetType().Name;
+                owner = owner ?? "null";
+                string name = owner is string ? (string) owner : owner.GetType().Name;
                 return new DefaultLogger(name);
             };
         }

@@ -18,7 +18,7 @@ namespace LogQueueLib
         //Public
         public string BaseDir { get; private set; }
         public ulong Consumed { get; private set; }
-        public ulong Writen { get; private set; }
+        public ulong Written { get; private set; }
         public int MaxSegments { get; private set; }
         public long MaxSegmentSize { get; private set; }
 
@@ -48,7 +48,7 @@ namespace LogQueueLib
             MaxSegmentSize = maxSegmentSize;
 
             Consumed = 0;
-            Writen = 0;
+            Written = 0;
             
             _segments = new LinkedList<Segment>();
 
@@ -66,10 +66,10 @@ namespace LogQueueLib
 
                 // Once a segment had to be trimmed, later segments would leave a gap in offsets,
                 // so they are deleted.
-                bool shuldBreak = false;
+                bool shouldBreak = false;
                 foreach (var fileInfo in segmentsToLoad)
                 {
-                    if (!shuldBreak)
+                    if (!shouldBreak)
                     {
                         var s = new Segment(fileInfo.FullName, r =>
                         {
@@ -81,7 +81,7 @@ namespace LogQueueLib
                                 Consumed = nc > Consumed ? nc : Consumed;
                             }
                         });
-                        shuldBreak = s.Shrinked;
+                        shouldBreak = s.Shrinked;
                         _segments.AddLast(s);
                     }
                     else
@@ -94,7 +94,7 @@ namespace LogQueueLib
             _currentWriteSegment = _segments.Last();
             // Consumed is a global byte offset; at or before the first segment, reading starts
             // from its beginning.
-            if (Consumed <= _segments.First().BaseOffest)
+            if (Consumed <= _segments.First().BaseOffset)
             {
                 _currentReadSegment = _segments.First();
                 _currentReadSegment.Seek(0);
@@ -104,14 +104,14 @@ namespace LogQueueLib
                 foreach (var segment in _segments)
                 {
                     // The offset lies inside this segment, or exactly at its end.
-                    if (Consumed > segment.BaseOffest && Consumed - segment.BaseOffest <= (ulong)segment.Size)
+                    if (Consumed > segment.BaseOffset && Consumed - segment.BaseOffset <= (ulong)segment.Size)
                     {
                         _currentReadSegment = segment;
-                        segment.Seek((long)(Consumed - segment.BaseOffest));
+                        segment.Seek((long)(Consumed - segment.BaseOffset));
                         break;
                     }
                     // Earlier segments were removed, so reading resumes at the first later one.
-                    if (Consumed < segment.BaseOffest)
+                    if (Consumed < segment.BaseOffset)
                     {
                         Logger.Error("Segment for the Consumed value " + Consumed + " is not available, starting from next");
                         _currentReadSegment = segment;
@@ -120,8 +120,8 @@ namespace LogQueueLib
                 }
             }
             Logger.Info("Readed " + _segments.Count + " segments");
-            Logger.Info("WriteSegment is " + _currentWriteSegment.BaseOffest);
-            Logger.Info("ReadSegment is " + _currentReadSegment.BaseOffest);
+            Logger.Info("WriteSegment is " + _currentWriteSegment.BaseOffset);
+            Logger.Info("ReadSegment is " + _currentReadSegment.BaseOffset);
         }
 
         public void Write(Record record)
@@ -135,7 +135,7 @@ namespace LogQueueLib
                 // with size 1000 gives 1000.seg.
                 if (_currentWriteSegment.Size + record.FullSize > MaxSegmentSize)
                 {
-                    _currentWriteSegment = new Segment(BaseDir, _currentWriteSegment.BaseOffest + (ulong)_currentWriteSegment.Size);
+                    _currentWriteSegment = new Segment(BaseDir, _currentWriteSegment.BaseOffset + (ulong)_currentWriteSegment.Size);
                     _segments.AddLast(_currentWriteSegment);
                 }
                 _currentWriteSegment.Write(record);
@@ -152,9 +152,9 @@ namespace LogQueueLib
         public List<Record> ReadAtMostN(int n)
         {
             // Null, not an empty list, signals that nothing is available.
-            if (_currentReadSegment == _currentWriteSegment && _currentReadSegment.Readed == _currentReadSegment.Writen) return null;
+            if (_currentReadSegment == _currentWriteSegment && _currentReadSegment.Readed == _currentReadSegment.Written) return null;
             var readed = new List<Record>();
-            while (readed.Count < n && (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Writen))
+            while (readed.Count < n && (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Written))
             {
                 var r = _currentReadSegment.ReadAtMostN(n - readed.Count);
                 if (r != null) readed.AddRange(r);
@@ -178,7 +178,7 @@ namespace LogQueueLib
         public void CommitConsumed()
         {   
             // Global offset = segment base + local read position, e.g. 4096 + 120 = 4216.
-            var val = _currentReadSegment.BaseOffest + (ulong)_currentReadSegment.Readed;
+            var val = _currentReadSegment.BaseOffset + (ulong)_currentReadSegment.Readed;
             Write(new Record((ushort)RecordTypes.ConsumedValue, BitConverter.GetBytes(val)));
             Consumed = val;
             Compact();
@@ -190,7 +190,7 @@ namespace LogQueueLib
             // write after it pulses only once this thread waits.
             lock (_dataWaitObject)
             {
-                if (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Writen) return;
+                if (_currentReadSegment != _currentWriteSegment || _currentReadSegment.Readed < _currentReadSegment.Written) return;
                 // A timeout of zero waits with no limit rather than returning immediately.
                 if (timeout != 0) Monitor.Wait(_dataWaitObject, timeout);
                 else Monitor.Wait(_dataWaitObject);
@@ -206,7 +206,7 @@ namespace LogQueueLib
             _currentWriteSegment = _segments.First();
             _currentReadSegment = _segments.First();
             Consumed = 0;
-            Writen = 0;
+            Written = 0;
         }
         private void Compact()
         {
@@ -217,7 +217,7 @@ namespace LogQueueLib
             {
                 before = _segments.Count;
                 while (_segments.Count > MaxSegments &&
-                    (ulong)((long)_segments.First().BaseOffest + _segments.First().Size) < Consumed)
+                    _segments.First().BaseOffset + (ulong)_segments.First().Size < Consumed)
                 {
                     _segments.First().Delete();
                     _segments.RemoveFirst();

@@ -56,7 +56,7 @@ namespace LogQueueLib.Models
             bw.Write(_header);
             bw.Write(Data);
             // Header size plus data length, e.g. 100 data bytes give 108.
-            return _dataLen + 8;
+            return _dataLen + HeaderSize;
         }
 
         public static Record FromBinaryReader(BinaryReader br)

@@ -13,11 +13,11 @@ namespace LogQueueLib.Models
     {
         public const string SegmentExt = ".seg";
         
-        public UInt64 BaseOffest { get; private set; }
+        public UInt64 BaseOffset { get; private set; }
         private readonly string _fullPath;
         private readonly BinaryWriter _binaryWriter;
         private readonly BinaryReader _binaryReader;
-        private long _writen;
+        private long _written;
         public bool Shrinked { get; private set; }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace LogQueueLib.Models
         /// </summary>
         public long Size { get { return _binaryWriter.BaseStream.Position; } }
         public long Readed { get { return _binaryReader.BaseStream.Position; } }
-        public long Writen { get { return Interlocked.Read(ref _writen); } }
+        public long Written { get { return Interlocked.Read(ref _written); } }
         
         public Segment(string path, Action<Record> scanAction = null)
             : this(Path.GetDirectoryName(path), UInt64.Parse(Path.GetFileNameWithoutExtension(path)), scanAction)
@@ -35,7 +35,7 @@ namespace LogQueueLib.Models
 
         public Segment(string basePath, UInt64 baseOffset, Action<Record> scanAction = null)
         {
-            BaseOffest = baseOffset;
+            BaseOffset = baseOffset;
             _fullPath = Path.Combine(basePath, baseOffset + SegmentExt);
             Shrinked = false;
 
@@ -43,7 +43,7 @@ namespace LogQueueLib.Models
             if (File.Exists(_fullPath)) { CheckSegment(scanAction, true); }
 
             _binaryWriter = new BinaryWriter(new FileStream(_fullPath, FileMode.Append));
-            _writen = _binaryWriter.BaseStream.Position;
+            _written = _binaryWriter.BaseStream.Position;
             // FileShare.ReadWrite lets this reader coexist with the open append writer.
             _binaryReader = new BinaryReader(new FileStream(_fullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
         }
@@ -59,7 +59,7 @@ namespace LogQueueLib.Models
                 // Flushing before publishing the count keeps readers from reading bytes not yet on
                 // disk.
                 _binaryWriter.Flush();
-                Interlocked.Add(ref _writen, written);
+                Interlocked.Add(ref _written, written);
                 return written;
             }
             catch (IOException)
@@ -72,9 +72,9 @@ namespace LogQueueLib.Models
         public List<Record> ReadAtMostN(int n)
         {
             // Null means the read position already equals the written count.
-            if (_binaryReader.BaseStream.Position == Interlocked.Read(ref _writen)) return null;
+            if (_binaryReader.BaseStream.Position == Interlocked.Read(ref _written)) return null;
             var list = new List<Record>();
-            while (_binaryReader.BaseStream.Position < Interlocked.Read(ref _writen) && list.Count < n)
+            while (_binaryReader.BaseStream.Position < Interlocked.Read(ref _written) && list.Count < n)
             {
                 list.Add(Record.FromBinaryReader(_binaryReader));
             }
@@ -82,7 +82,7 @@ namespace LogQueueLib.Models
         }
         public void Seek(long pos)
         {
-            if (_writen < pos) throw new ArgumentException("Start read offset is greater than the segment!");
+            if (_written < pos) throw new ArgumentException("Start read offset is greater than the segment!");
             _binaryReader.BaseStream.Seek(pos, SeekOrigin.Begin);
         }
 

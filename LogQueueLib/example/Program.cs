@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -36,7 +37,7 @@ namespace LogQueueExample
 			}
 		}
 
-		static void Print(string what, System.Collections.Generic.List<Record> records)
+		static void Print(string what, List<Record> records)
 		{
 			// The queue's own commit records come back as data too; only text records are shown.
 			foreach (var r in records.Where(r => r.DataType == TextRecord))
